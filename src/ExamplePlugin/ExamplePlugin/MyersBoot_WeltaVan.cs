@@ -1,0 +1,90 @@
+using BepInEx;
+using UnityEngine;
+using R2API.Utils;
+using R2API;
+using RoR2;
+using ExamplePlugin;
+
+namespace MyersBoot
+{
+    [BepInDependency(R2API.R2API.PluginGUID, BepInDependency.DependencyFlags.HardDependency)]
+    [NetworkCompatibility(CompatibilityLevel.NoNeedForSync, VersionStrictness.EveryoneNeedSameModVersion)]
+
+    [BepInPlugin(PluginGUID, PluginName, PluginVersion)]
+    [R2APISubmoduleDependency(nameof(ItemAPI), nameof(ItemDropAPI), nameof(LanguageAPI), nameof(BuffAPI))]
+
+    public class MyersBoot : BaseUnityPlugin
+    {
+        public const string PluginGUID = "WeltaVan.MyersBoot";
+        public const string PluginAuthor = "WeltaVan";
+        public const string PluginName = "MyersBoot";
+        public const string PluginVersion = "1.0.0";
+
+
+        static ItemDef myItemDef;
+        public void Awake()
+        {
+            Log.Init(Logger);
+            myItemDef = ScriptableObject.CreateInstance<ItemDef>();
+            myItemDef.name = "EXAMPLE_MyersBoot_NAME";
+            myItemDef.nameToken = "EXAMPLE_MyersBoot_NAME";
+            myItemDef.pickupToken = "EXAMPLE_MyersBoot_PICKUP";
+            myItemDef.descriptionToken = "EXAMPLE_MyersBoot_DESC";
+            myItemDef.loreToken = "EXAMPLE_MyersBoot_LORE";
+            myItemDef.tier = ItemTier.Tier1;
+
+            myItemDef.pickupIconSprite = Resources.Load<Sprite>("Textures/MiscIcons/texMysteryIcon");
+            myItemDef.pickupModelPrefab = Resources.Load<GameObject>("Prefabs/PickupModels/PickupMystery");
+
+            myItemDef.canRemove = true;
+            myItemDef.hidden = false;
+
+            AddTokens();
+            ItemDisplayRuleDict displayRules = new ItemDisplayRuleDict(null);
+
+            ItemAPI.Add(new CustomItem(myItemDef, displayRules));
+            
+            On.RoR2.CharacterBody.RecalculateStats += (orig, self) =>
+            {
+                orig(self);
+                NetworkSync(self);
+            };
+
+            Log.LogInfo(nameof(Awake) + " done.");
+        }
+
+        private void NetworkSync(CharacterBody self)
+        {
+            CharacterBody body = self;
+            if (!!body.inventory)
+            {
+                
+                if (body.inventory.GetItemCount(myItemDef) > 0 && !body.GetNotMoving() && !body._isSprinting)
+                {
+                    int count = body.inventory.GetItemCount(myItemDef);
+                    body.moveSpeed += (body.baseMoveSpeed + body.levelMoveSpeed * (body.level - 1)) * .25f * (float)count;
+                }
+
+                
+            }
+
+        }
+
+        private void AddTokens()
+        {
+            LanguageAPI.Add("EXAMPLE_MyersBoot_NAME", "Myers' Boot");
+            LanguageAPI.Add("EXAMPLE_MyersBoot_PICKUP", "Walk faster");
+            LanguageAPI.Add("EXAMPLE_MyersBoot_DESC", "Walk 25% faster");
+            LanguageAPI.Add("EXAMPLE_MyersBoot_LORE", "");
+        }
+
+        private void Update()
+        {
+            if (Input.GetKeyDown(KeyCode.F5))
+            {
+                Transform currTransform = PlayerCharacterMasterController.instances[0].master.GetBodyObject().transform;
+                Log.LogInfo(string.Format("Player pressed F2. Spawning our custom item at coordinates {0}", currTransform.position));
+            }
+        }
+    }
+}
