@@ -13,7 +13,7 @@ namespace Mods.Tests
         public void EveryPluginLoadsAndRegistersItsItemsBuffsAndTokens()
         {
             Game.Fresh();
-            Assert.Equal(24, Chainloader.PluginInfos.Count);
+            Assert.Equal(25, Chainloader.PluginInfos.Count);
             Assert.Equal(23, Game.LoadLines.Count(l => l.EndsWith("Awake done.")));
             Assert.Single(Game.LoadLines, l => l.Contains(":       ATG]"));
             var items = Enumerable.Range(122, ItemCatalog.itemCount - 122).Select(i => ItemCatalog.GetItemDef((ItemIndex)i)).ToList();
