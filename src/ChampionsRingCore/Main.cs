@@ -288,7 +288,7 @@ namespace ChampionsRingCore
             //Callback for cell vents
             On.EntityStates.Missions.Arena.NullWard.Active.OnExit += (orig, self) =>
             {
-                for (int i = 0; i < PlayerCharacterMasterController.instances.Count-1; i++)
+                for (int i = 0; i < PlayerCharacterMasterController.instances.Count; i++)
                 {
                     if (PlayerCharacterMasterController.instances[i].master.IsDeadAndOutOfLivesServer() == true)
                     {
