@@ -5,7 +5,7 @@ using BepInEx.Logging;
 using RoR2;
 using UnityEngine;
 
-Paths.SetGameRootPath("game");
+Paths.SetGameRootPath(System.IO.Path.Combine(System.AppContext.BaseDirectory, "game"));
 Chainloader.LoadPlugins(typeof(ChampionsRingCore.ChampionsRingCore).Assembly);
 new GameObject("Player 1").AddComponent<NetworkUser>();
 new GameObject("Run").AddComponent<Run>();
