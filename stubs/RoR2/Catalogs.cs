@@ -39,9 +39,7 @@ namespace RoR2
     public enum CostTypeIndex
     {
         None,
-        Money,
         LunarCoin,
-        WhiteItem,
         GreenItem,
         RedItem,
         BossItem

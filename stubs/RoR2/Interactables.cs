@@ -9,9 +9,7 @@ namespace RoR2
     {
         public enum PlacementMode
         {
-            Direct,
-            Approximate,
-            Random
+            Direct
         }
 
         public PlacementMode placementMode;
