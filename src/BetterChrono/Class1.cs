@@ -106,7 +106,7 @@ namespace Planula
                 if (self.GetBuffCount(myItemBuff3) > 0)
                 {
 
-                    self.attackSpeed *= (1f / (1f + (self.GetBuffCount(myItemBuff3) * 0.06f) + 1f));
+                    self.attackSpeed *= (1f / (1f + (self.GetBuffCount(myItemBuff3) * 0.06f)));
                     self.moveSpeed *= 0.4f;
                 }
             }

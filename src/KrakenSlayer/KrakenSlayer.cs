@@ -163,9 +163,11 @@ namespace Kraken
                             {
                                 DamageInfo damageInfo = new DamageInfo();
                                 damageInfo.procCoefficient = 0;
-                                damageInfo.damage = (report.victimBody.healthComponent.health + report.victimBody.healthComponent.shield) * Mathf.Pow(0.96f, (itemCount4 + 1));
+                                damageInfo.damage = (report.victimBody.healthComponent.health + report.victimBody.healthComponent.shield) * (1f - Mathf.Pow(0.96f, (itemCount4 + 1)));
                                 damageInfo.damageType = DamageType.NonLethal;
                                 damageInfo.crit = false;
+                                damageInfo.attacker = report.attacker;
+                                damageInfo.position = report.victimBody.corePosition;
                                 damageInfo.procChainMask = report.damageInfo.procChainMask;
                                 DamageNumberManager.instance.SpawnDamageNumber(damageInfo.damage, report.victimBody.corePosition, false, report.attackerBody.teamComponent.teamIndex, DamageColorIndex.DeathMark);
                                 report.attackerBody.SetBuffCount(myItemBuff3.buffIndex, 0);
@@ -198,6 +200,7 @@ namespace Kraken
             if (Input.GetKeyDown(KeyCode.F4))
             {
                 // Get the player body to use a position:
+                if (PlayerCharacterMasterController.instances.Count == 0 || !PlayerCharacterMasterController.instances[0].master.GetBodyObject()) return;
                 var transform = PlayerCharacterMasterController.instances[0].master.GetBodyObject().transform;
 
                 ExamplePlugin.Log.LogInfo($"Player pressed F2. Spawning our custom item at coordinates {transform.position}");

@@ -34,6 +34,7 @@ namespace RoR2
         public bool crit;
         public GameObject attacker;
         public GameObject inflictor;
+        public Vector3 position;
         public float procCoefficient = 1f;
         public DamageType damageType;
         public ProcChainMask procChainMask;
@@ -81,6 +82,7 @@ namespace RoR2
         public CharacterBody body;
         public float health;
         public float shield;
+        public float barrier;
         bool deathReported;
 
         void Awake()
@@ -103,22 +105,24 @@ namespace RoR2
             return health - before;
         }
 
-        // Shield takes the damage first, then health; a kill is reported once the damage is.
+        // A crit doubles the damage; barrier takes it first, then shield, then health; a kill is reported once the damage is.
         public void TakeDamage(DamageInfo damageInfo)
         {
             if (!alive)
             {
                 return;
             }
-            float combined = health + shield;
-            float damage = damageInfo.damage;
+            float combined = health + shield + barrier;
+            float damage = damageInfo.crit ? damageInfo.damage * 2f : damageInfo.damage;
             if ((damageInfo.damageType & DamageType.NonLethal) != 0)
             {
                 damage = Math.Max(0f, Math.Min(damage, combined - 1f));
             }
-            float fromShield = Math.Min(shield, damage);
+            float fromBarrier = Math.Min(barrier, damage);
+            barrier -= fromBarrier;
+            float fromShield = Math.Min(shield, damage - fromBarrier);
             shield -= fromShield;
-            health = Math.Max(0f, health - (damage - fromShield));
+            health = Math.Max(0f, health - (damage - fromBarrier - fromShield));
             body.OnDamaged(false);
             var report = new DamageReport(damageInfo, this, damage, combined);
             if (report.attackerBody)

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using RoR2;
 using RoR2.Projectile;
 using UnityEngine;
@@ -9,9 +10,11 @@ namespace Mods.Tests
     // Items on damage and death (D1 to D16): each driven by hits and kills made here, through the plugins as loaded.
     public class DamageTests
     {
-        static CharacterBody Holder(string item, int count)
+        static CharacterBody Holder(string item, int count) => Holder(0, item, count);
+
+        static CharacterBody Holder(int i, string item, int count)
         {
-            var player = Game.Player();
+            var player = Game.Player(i);
             player.inventory.GiveItem(Game.Item(item).itemIndex, count);
             return player;
         }
@@ -56,7 +59,7 @@ namespace Mods.Tests
             Game.Hit(player, monster, 1f);
             Game.Hit(player, monster, 1f);
             Assert.Equal(2, monster.GetBuffCount(chrono));
-            Near(new[] { 1f / 2.12f, 2.8f }, monster.attackSpeed, monster.moveSpeed);
+            Near(new[] { 1f / 1.12f, 2.8f }, monster.attackSpeed, monster.moveSpeed);
             Game.Frame(4f);
             Assert.Equal(0, monster.GetBuffCount(chrono));
             Near(new[] { 1f, 7f }, monster.attackSpeed, monster.moveSpeed);
@@ -101,6 +104,13 @@ namespace Mods.Tests
             Game.Hit(monster, player, 10f, 1f, DamageType.BypassArmor);
             Assert.Equal((60f, 70f), (player.healthComponent.health, monster.healthComponent.health));
             Assert.Single(DamageNumberManager.spawned);
+            // A hit through barrier and shield into health: the combined 130 comes back, health first, the rest as shield.
+            player.baseMaxShield = 50f;
+            player.RecalculateStats();
+            (player.healthComponent.shield, player.healthComponent.barrier) = (50f, 20f);
+            UnityEngine.Random.InitState(14);
+            Game.Hit(monster, player, 80f);
+            Assert.Equal((100f, 30f, 0f), (player.healthComponent.health, player.healthComponent.shield, monster.healthComponent.health));
         }
 
         [Fact]
@@ -142,6 +152,10 @@ namespace Mods.Tests
             player.healthComponent.shield = 50f;
             Game.Hit(monster, player, 20f);
             Near(new[] { 80f, 40f }, player.healthComponent.health, player.healthComponent.shield);
+            // Barrier takes the hit; what is left of it is not added to the shield.
+            player.healthComponent.barrier = 30f;
+            Game.Hit(monster, player, 4f);
+            Near(new[] { 80f, 42f, 26f }, player.healthComponent.health, player.healthComponent.shield, player.healthComponent.barrier);
         }
 
         [Fact]
@@ -157,6 +171,10 @@ namespace Mods.Tests
             Assert.Equal(25f - 10f - 10f * 1.002f, monster.healthComponent.health, 0.001f);
             Assert.Single(DamageNumberManager.spawned);
             Number(10.02f, monster, DamageColorIndex.DeathMark);
+            // A crit deals 4; the bonus is a third of that, not crit again.
+            monster.healthComponent.health = 25f;
+            Game.Hit(player, monster, 2f, 1f, DamageType.Generic, true);
+            Assert.Equal(25f - 4f - 4f * 1.002f, monster.healthComponent.health, 0.001f);
         }
 
         [Fact]
@@ -253,7 +271,7 @@ namespace Mods.Tests
         }
 
         [Fact]
-        public void KrakenSlayerTakesMostOfTheVictimsHealthAtAHundredStacks()
+        public void KrakenSlayerTakesAShareOfTheVictimsHealthAtAHundredStacks()
         {
             Game.Fresh();
             var player = Holder("KrakenSlayer", 1);
@@ -268,8 +286,9 @@ namespace Mods.Tests
             Assert.Equal(100, player.GetBuffCount(kraken));
             Assert.Empty(DamageNumberManager.spawned);
             Game.Hit(player, monster, 1f);
-            Number(986f * 0.9216f, monster, DamageColorIndex.DeathMark);
-            Assert.Equal(986f * (1f - 0.9216f), monster.healthComponent.health, 0.01f);
+            // 1 - 0.96^2: about 8% of what is left.
+            Number(986f * 0.0784f, monster, DamageColorIndex.DeathMark);
+            Assert.Equal(986f * (1f - 0.0784f), monster.healthComponent.health, 0.01f);
             Assert.Equal(0, player.GetBuffCount(kraken));
         }
 
@@ -296,7 +315,9 @@ namespace Mods.Tests
         [Fact]
         public void ScytheEmpowersTheFirstHitAfterAPause()
         {
-            Game.Fresh();
+            Game.Fresh(2);
+            var handlers = typeof(GlobalEventManager).GetField("onServerDamageDealt", BindingFlags.Static | BindingFlags.NonPublic);
+            int before = ((System.Delegate)handlers.GetValue(null)).GetInvocationList().Length;
             var player = Holder("EXAMPLE_Scythe_NAME", 2);
             player.baseAttackSpeed = 2f;
             player.RecalculateStats();
@@ -314,6 +335,16 @@ namespace Mods.Tests
             Game.Hit(player, monster, 10f);
             Assert.Equal(62.5f, monster.healthComponent.health, 0.001f);
             Assert.Single(DamageNumberManager.spawned);
+            // Another holder's hit leaves this holder's pause and empowerment alone.
+            var other = Holder(1, "EXAMPLE_Scythe_NAME", 1);
+            Game.Frame(1.5f);
+            Game.Hit(other, monster, 1f);
+            Game.Hit(player, monster, 10f);
+            Assert.Equal(62.5f - 1f - 17.5f, monster.healthComponent.health, 0.001f);
+            // Without the item the behaviour lets go of the damage event.
+            player.inventory.RemoveItem(Game.Item("EXAMPLE_Scythe_NAME").itemIndex, 2);
+            other.inventory.RemoveItem(Game.Item("EXAMPLE_Scythe_NAME").itemIndex, 1);
+            Assert.Equal(before, ((System.Delegate)handlers.GetValue(null)).GetInvocationList().Length);
         }
 
         [Fact]
@@ -369,6 +400,9 @@ namespace Mods.Tests
             Assert.Equal((90f, 86f), (close.healthComponent.health, far.healthComponent.health));
             Assert.Single(DamageNumberManager.spawned);
             Number(4f, far, DamageColorIndex.Bleed);
+            // A crit deals 20; the bonus is 0.4 of that, not crit again.
+            Game.Hit(player, far, 10f, 1f, DamageType.Generic, true);
+            Assert.Equal(86f - 20f - 8f, far.healthComponent.health, 0.001f);
         }
     }
 }

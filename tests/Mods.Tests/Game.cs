@@ -71,7 +71,7 @@ namespace Mods.Tests
 
         public static BuffDef Buff(string name) => Enumerable.Range(0, BuffCatalog.buffCount).Select(i => BuffCatalog.GetBuffDef((BuffIndex)i)).Single(d => d.name == name);
 
-        public static void Hit(CharacterBody attacker, CharacterBody victim, float damage, float procCoefficient = 1f, DamageType damageType = DamageType.Generic) =>
-            victim.healthComponent.TakeDamage(new DamageInfo { attacker = attacker ? attacker.gameObject : null, damage = damage, procCoefficient = procCoefficient, damageType = damageType });
+        public static void Hit(CharacterBody attacker, CharacterBody victim, float damage, float procCoefficient = 1f, DamageType damageType = DamageType.Generic, bool crit = false) =>
+            victim.healthComponent.TakeDamage(new DamageInfo { attacker = attacker ? attacker.gameObject : null, damage = damage, procCoefficient = procCoefficient, damageType = damageType, crit = crit });
     }
 }

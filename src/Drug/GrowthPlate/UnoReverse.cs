@@ -111,6 +111,7 @@ namespace Uno
             if (Input.GetKeyDown(KeyCode.F2))
             {
                 // Get the player body to use a position:
+                if (PlayerCharacterMasterController.instances.Count == 0 || !PlayerCharacterMasterController.instances[0].master.GetBodyObject()) return;
                 var transform = PlayerCharacterMasterController.instances[0].master.GetBodyObject().transform;
 
                 ExamplePlugin.Log.LogInfo($"Player pressed F2. Spawning our custom item at coordinates {transform.position}");
@@ -221,7 +222,7 @@ namespace Uno
 
                         if (report.victim.shield > 0f)
                         {
-                                report.victim.shield =  report.combinedHealthBeforeDamage - report.victim.health - report.damageDealt + report.damageDealt;
+                                report.victim.shield =  report.combinedHealthBeforeDamage - report.victim.health - report.victim.barrier - report.damageDealt + report.damageDealt;
 
                                 if (report.victim.shield > report.victimBody.maxShield)
                                 {
@@ -230,10 +231,11 @@ namespace Uno
                             }
                         else
                             {
-                                report.victim.health = report.combinedHealthBeforeDamage - report.victim.shield - report.damageDealt + report.damageDealt;
+                                report.victim.health = report.combinedHealthBeforeDamage - report.victim.shield - report.victim.barrier - report.damageDealt + report.damageDealt;
 
                                 if (report.victim.health > report.victimBody.maxHealth)
                                 {
+                                    report.victim.shield = Mathf.Min(report.victim.health - report.victimBody.maxHealth, report.victimBody.maxShield);
                                     report.victim.health = report.victimBody.maxHealth;
                                 }
                             }
@@ -282,6 +284,7 @@ namespace Uno
             if (Input.GetKeyDown(KeyCode.F2))
             {
                 // Get the player body to use a position:
+                if (PlayerCharacterMasterController.instances.Count == 0 || !PlayerCharacterMasterController.instances[0].master.GetBodyObject()) return;
                 var transform = PlayerCharacterMasterController.instances[0].master.GetBodyObject().transform;
 
                 ExamplePlugin.Log.LogInfo($"Player pressed F2. Spawning our custom item at coordinates {transform.position}");

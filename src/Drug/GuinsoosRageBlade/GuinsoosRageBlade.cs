@@ -174,6 +174,7 @@ namespace Henbane
             if (Input.GetKeyDown(KeyCode.F2))
             {
                 // Get the player body to use a position:
+                if (PlayerCharacterMasterController.instances.Count == 0 || !PlayerCharacterMasterController.instances[0].master.GetBodyObject()) return;
                 var transform = PlayerCharacterMasterController.instances[0].master.GetBodyObject().transform;
 
                 ExamplePlugin.Log.LogInfo($"Player pressed F2. Spawning our custom item at coordinates {transform.position}");

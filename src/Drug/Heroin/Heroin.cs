@@ -83,7 +83,7 @@ namespace Heroin
                 {
                     if (report.victim.shield > 0)
                     {
-                        report.victim.shield = report.combinedHealthBeforeDamage - report.victim.health - report.damageDealt + (report.damageDealt * (1 - (1 / (1 + (0.1f * report.victimBody.inventory.GetItemCount(myItemDef))))));
+                        report.victim.shield = report.combinedHealthBeforeDamage - report.victim.health - report.victim.barrier - report.damageDealt + (report.damageDealt * (1 - (1 / (1 + (0.1f * report.victimBody.inventory.GetItemCount(myItemDef))))));
 
                         if(report.victim.shield >  report.victimBody.maxShield)
                         {
@@ -92,7 +92,7 @@ namespace Heroin
 
                     } else
                     {
-                        report.victim.health = report.combinedHealthBeforeDamage - report.victim.shield - report.damageDealt + (report.damageDealt * (1 - (1 / (1 +(0.1f * report.victimBody.inventory.GetItemCount(myItemDef))))));
+                        report.victim.health = report.combinedHealthBeforeDamage - report.victim.shield - report.victim.barrier - report.damageDealt + (report.damageDealt * (1 - (1 / (1 +(0.1f * report.victimBody.inventory.GetItemCount(myItemDef))))));
                         if (report.victim.health > report.victimBody.maxHealth)
                         {
                             report.victim.health = report.victimBody.maxHealth;
@@ -132,6 +132,7 @@ namespace Heroin
             if (Input.GetKeyDown(KeyCode.F2))
             {
                 // Get the player body to use a position:
+                if (PlayerCharacterMasterController.instances.Count == 0 || !PlayerCharacterMasterController.instances[0].master.GetBodyObject()) return;
                 var transform = PlayerCharacterMasterController.instances[0].master.GetBodyObject().transform;
 
                 ExamplePlugin.Log.LogInfo($"Player pressed F2. Spawning our custom item at coordinates {transform.position}");

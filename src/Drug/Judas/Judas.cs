@@ -108,7 +108,7 @@ namespace Judas
                             damageInfo.damage = report.damageDealt * (0f + (0.334f * report.attackerBody.inventory.GetItemCount(myItemDef)));
                             damageInfo.damageType = report.damageInfo.damageType;
                             damageInfo.attacker = report.attacker;
-                            damageInfo.crit = report.damageInfo.crit;
+                            damageInfo.crit = false;
                             damageInfo.damageType = DamageType.BypassArmor;
                             damageInfo.dotIndex = report.damageInfo.dotIndex;
                             damageInfo.procChainMask = new ProcChainMask();
@@ -149,6 +149,7 @@ namespace Judas
             if (Input.GetKeyDown(KeyCode.F2))
             {
                 // Get the player body to use a position:
+                if (PlayerCharacterMasterController.instances.Count == 0 || !PlayerCharacterMasterController.instances[0].master.GetBodyObject()) return;
                 var transform = PlayerCharacterMasterController.instances[0].master.GetBodyObject().transform;
 
                 ExamplePlugin.Log.LogInfo($"Player pressed F2. Spawning our custom item at coordinates {transform.position}");

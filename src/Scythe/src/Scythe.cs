@@ -113,7 +113,7 @@ namespace Scythe
                                 attackdata.damage = report.damageDealt * bonus;
                                 attackdata.damageType = report.damageInfo.damageType;
                                 attackdata.attacker = report.attacker;
-                                attackdata.crit = report.damageInfo.crit;
+                                attackdata.crit = false;
                                 attackdata.damageType = report.damageInfo.damageType;
                                 attackdata.dotIndex = report.damageInfo.dotIndex;
                                 attackdata.procChainMask = default(ProcChainMask);
@@ -144,6 +144,7 @@ namespace Scythe
                 if (Input.GetKeyDown(KeyCode.F2))
                 {
 
+                    if (PlayerCharacterMasterController.instances.Count == 0 || !PlayerCharacterMasterController.instances[0].master.GetBodyObject()) return;
                     Transform transform = PlayerCharacterMasterController.instances[0].master.GetBodyObject().transform;
 
                     Log.LogInfo(string.Format("Player pressed F2. Spawning our custom item at coordinates {0}", transform.position));
@@ -171,7 +172,7 @@ namespace Scythe
                 return;
             }
 
-            if (attacker.damageInfo.procCoefficient > 0f)
+            if (attacker.damageInfo.procCoefficient > 0f && attacker.attackerBody == body)
             {
                 if (attacker.attackerBody.inventory)
                 {
@@ -185,6 +186,11 @@ namespace Scythe
         }
 
         private float timer;
+
+        public void OnDestroy()
+        {
+            GlobalEventManager.onServerDamageDealt -= DamageUpdate;
+        }
 
 
         public void FixedUpdate()

@@ -119,6 +119,7 @@ namespace ThornMail
                 if (Input.GetKeyDown(KeyCode.F2))
                 {
 
+                    if (PlayerCharacterMasterController.instances.Count == 0 || !PlayerCharacterMasterController.instances[0].master.GetBodyObject()) return;
                     Transform transform = PlayerCharacterMasterController.instances[0].master.GetBodyObject().transform;
 
                     Log.LogInfo(string.Format("Player pressed F2. Spawning our custom item at coordinates {0}", transform.position));

@@ -77,7 +77,7 @@ namespace UnfocusedCrystal
                         {
                             DamageInfo attackdata = new DamageInfo();
                             attackdata.damage = report.damageDealt * .2f * report.attackerBody.inventory.GetItemCount(myItemDef);
-                            attackdata.crit = report.damageInfo.crit;
+                            attackdata.crit = false;
                             attackdata.damageType = DamageType.DoT;
                             attackdata.attacker = report.damageInfo.attacker;
                             attackdata.procCoefficient = 0f;
@@ -106,6 +106,7 @@ namespace UnfocusedCrystal
                 if (Input.GetKeyDown(KeyCode.F2))
                 {
 
+                    if (PlayerCharacterMasterController.instances.Count == 0 || !PlayerCharacterMasterController.instances[0].master.GetBodyObject()) return;
                     Transform transform = PlayerCharacterMasterController.instances[0].master.GetBodyObject().transform;
 
                     Log.LogInfo(string.Format("Player pressed F2. Spawning our custom item at coordinates {0}", transform.position));
