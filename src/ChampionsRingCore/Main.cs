@@ -77,7 +77,7 @@ namespace ChampionsRingCore
         public int lunarMaxTrans = 0;
         public int lunarMaxBloom = 0;
         public int stageChangeTimer = 0;
-        private readonly ItemIndex[] championTierItems = new ItemIndex[championsMax.Value];
+        private ItemIndex[] championTierItems = new ItemIndex[championsMax.Value];
         private readonly ItemIndex[] cappedItems = new ItemIndex[] { (ItemIndex)88, (ItemIndex)43, (ItemIndex)120, (ItemIndex)90, (ItemIndex)74 };
 
         //Config Main
@@ -254,11 +254,16 @@ namespace ChampionsRingCore
                 if(useBoss && (cellVentsCompleted == 9))
                 {
                     Vector3 spawnPosition = new Vector3(0f,0f,0f);
+                    int bodies = 0;
                     for(int i = 0; i < PlayerCharacterMasterController.instances.Count; i++)
                     {
-                        spawnPosition += PlayerCharacterMasterController.instances[i].master.GetBody().transform.position;
+                        if (PlayerCharacterMasterController.instances[i].master.GetBody())
+                        {
+                            spawnPosition += PlayerCharacterMasterController.instances[i].master.GetBody().transform.position;
+                            bodies++;
+                        }
                     }
-                    spawnPosition /= PlayerCharacterMasterController.instances.Count;
+                    spawnPosition /= bodies;
                     spawnPosition.y += 50f;
                     GameObject mywObject = MasterCatalog.FindMasterPrefab("ScavLunar" + bazaarVisitNumber.ToString() + "Master");
                     GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(mywObject, spawnPosition, Quaternion.identity);
@@ -292,14 +297,14 @@ namespace ChampionsRingCore
                 {
                     if (PlayerCharacterMasterController.instances[i].master.IsDeadAndOutOfLivesServer() == true)
                     {
-                        if((CharacterMaster.readOnlyInstancesList[i].inventory.GetItemCount((ItemIndex)73) <= 0))
+                        if((PlayerCharacterMasterController.instances[i].master.inventory.GetItemCount((ItemIndex)73) <= 0))
                         { 
                             PlayerCharacterMasterController.instances[i].master.RespawnExtraLife();
                         }
                     }
                     if ((PlayerCharacterMasterController.instances[i].master.inventory.GetItemCount((ItemIndex)67) > 0))
                     {
-                        if((CharacterMaster.readOnlyInstancesList[i].inventory.GetItemCount((ItemIndex)73) <= 0))
+                        if((PlayerCharacterMasterController.instances[i].master.inventory.GetItemCount((ItemIndex)73) <= 0))
                         {
                             PlayerCharacterMasterController.instances[i].master.inventory.GiveItem((ItemIndex)66, 1);
                             PlayerCharacterMasterController.instances[i].master.inventory.RemoveItem((ItemIndex)67, 1);
@@ -307,13 +312,13 @@ namespace ChampionsRingCore
                     }
 
                     //give back finisher mid bazaar
-                    if ((PlayerCharacterMasterController.instances[i].master.inventory.GetEquipmentIndex() == (EquipmentIndex)34) && (CharacterMaster.readOnlyInstancesList[i].inventory.GetItemCount((ItemIndex)74) < 1) && ((CharacterMaster.readOnlyInstancesList[i].inventory.GetItemCount((ItemIndex)73) <= 0)))
+                    if ((PlayerCharacterMasterController.instances[i].master.inventory.GetEquipmentIndex() == (EquipmentIndex)34) && (PlayerCharacterMasterController.instances[i].master.inventory.GetItemCount((ItemIndex)74) < 1) && ((PlayerCharacterMasterController.instances[i].master.inventory.GetItemCount((ItemIndex)73) <= 0)))
                     {
                         PlayerCharacterMasterController.instances[i].master.inventory.GiveItem((ItemIndex)74, gestureCount);
                     }
 
                     //Recover if Dreg defeated
-                    if ((PlayerCharacterMasterController.instances[i].master.inventory.GetItemCount((ItemIndex)73) > 0) && (CharacterMaster.readOnlyInstancesList[i].inventory.GetItemCount((ItemIndex)99) > 0))
+                    if ((PlayerCharacterMasterController.instances[i].master.inventory.GetItemCount((ItemIndex)73) > 0) && (PlayerCharacterMasterController.instances[i].master.inventory.GetItemCount((ItemIndex)99) > 0))
                     {
                         Chat.AddMessage("Your mortality is restored");
                         PlayerCharacterMasterController.instances[i].master.inventory.RemoveItem((ItemIndex)6, seedMonsterTooth);
@@ -654,6 +659,7 @@ namespace ChampionsRingCore
                         }
                     }
                 }
+                Array.Resize(ref championTierItems, championTierItemsIndex);
                 MonoBehaviour.print("Champions Ring Core - Parsed Items succesfully!");
 
 
@@ -789,7 +795,7 @@ namespace ChampionsRingCore
                 }
                 else if((int)equipmentIndex == 34)
                 {
-                    PickupIndex pickupIndex = self.InvokeMethod<GenericPickupController>("FindPickupController", new object[]
+                    GenericPickupController pickupController = self.InvokeMethod<GenericPickupController>("FindPickupController", new object[]
                         {
                             self.InvokeMethod<Ray>("GetAimRay", new object[]
                             {
@@ -799,8 +805,8 @@ namespace ChampionsRingCore
                             30f,
                             true,
                             self.equipmentIndex == (EquipmentIndex)34
-                        }).pickupIndex;
-                    if (pickupIndex.IsLunar())
+                        });
+                    if (pickupController && pickupController.pickupIndex.IsLunar())
                     {
                         return false;
                     }

@@ -103,7 +103,7 @@ namespace RoR2
 
         void OnDestroy() => instancesList.Remove(this);
 
-        public CharacterBody GetBody() => body;
+        public CharacterBody GetBody() => body ? body : null;
 
         public GameObject GetBodyObject() => body ? body.gameObject : null;
 

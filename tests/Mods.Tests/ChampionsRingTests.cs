@@ -44,7 +44,7 @@ namespace Mods.Tests
             (ring.bazaarVisitNumber, ring.inBazaar, ring.cellVentsCompleted, ring.lunarMaxCrown, ring.lunarMaxBloom) = (3, true, 5, 2, 1);
             Game.Fresh(2);
             Assert.Equal((0, false, 0, 0, 0, 6), (ring.bazaarVisitNumber, ring.inBazaar, ring.cellVentsCompleted, ring.lunarMaxCrown, ring.lunarMaxBloom, ring.equipmentCount));
-            Assert.Equal(new[] { 86, 5, 31, 2, 32, 35, 50, 38, 51, 97, 101, 68, 75, 80, 94, 112, 90, 111, 43, 0 }, ring.GetFieldValue<ItemIndex[]>("championTierItems").Select(i => (int)i));
+            Assert.Equal(new[] { 86, 5, 31, 2, 32, 35, 50, 38, 51, 97, 101, 68, 75, 80, 94, 112, 90, 111, 43 }, ring.GetFieldValue<ItemIndex[]>("championTierItems").Select(i => (int)i));
             for (int tick = 2; tick < 30; tick++)
             {
                 Game.Frame();
@@ -187,7 +187,8 @@ namespace Mods.Tests
             Game.Fresh(2);
             PickupDropletController.CreatePickupDroplet(new PickupIndex(86), Vector3.zero, Vector3.up);
             PickupDropletController.CreatePickupDroplet(new PickupIndex(3), Vector3.zero, Vector3.up);
-            Assert.Equal(new[] { (ItemIndex)3 }, PickupDropletController.droplets.Select(d => d.pickupIndex.itemIndex));
+            PickupDropletController.CreatePickupDroplet(new PickupIndex(0), Vector3.zero, Vector3.up);
+            Assert.Equal(new[] { (ItemIndex)3, (ItemIndex)0 }, PickupDropletController.droplets.Select(d => d.pickupIndex.itemIndex));
             Game.Fresh(1);
             PickupDropletController.CreatePickupDroplet(new PickupIndex(86), Vector3.zero, Vector3.up);
             Assert.Equal(new[] { (ItemIndex)86 }, PickupDropletController.droplets.Select(d => d.pickupIndex.itemIndex));
@@ -203,6 +204,7 @@ namespace Mods.Tests
             Inventory(1).GiveItem((ItemIndex)61, 3);
             Inventory(0).GiveItem((ItemIndex)74, 15);
             Run.instance.SetRunStopwatch(100f);
+            Object.Destroy(Game.Player(1).gameObject);
             var credits = new[] { 0, 4, 8 }.Select(done =>
             {
                 Plugin.cellVentsCompleted = done;
@@ -211,7 +213,7 @@ namespace Mods.Tests
             }).ToArray();
             Assert.Equal(new[] { 5, 4, 1 }, credits);
             var scav = Assert.Single(CharacterMaster.readOnlyInstancesList, m => m.name == "ScavLunar2Master(Clone)");
-            Assert.Equal(new Vector3(1f, 50f, 0f).ToString(), scav.GetBody().transform.position.ToString());
+            Assert.Equal(new Vector3(0f, 50f, 0f).ToString(), scav.GetBody().transform.position.ToString());
             Assert.Equal(0, Inventory(0).GetItemCount((ItemIndex)74));
             Assert.Equal(Repeat("fixed_time 190", 3), RoR2.Console.submitted);
             Assert.Equal(Repeat("Timer updated", 3), Chat.messages);
@@ -220,7 +222,13 @@ namespace Mods.Tests
         [Fact]
         public void CellVentEndRevivesRestoresDiosGivesGesturesAndEndsRageForEveryPlayer()
         {
-            Game.Fresh(2);
+            // A monster's master stands ahead of the players' in the master list.
+            Game.Fresh(0);
+            Game.Monster(Vector3.zero);
+            new GameObject("Player 1").AddComponent<NetworkUser>();
+            new GameObject("Player 2").AddComponent<NetworkUser>();
+            new GameObject("Run").AddComponent<Run>();
+            Game.Frame();
             Inventory(0).GiveItem((ItemIndex)67);
             Inventory(0).SetEquipmentIndex((EquipmentIndex)34);
             Object.Destroy(Game.Player(0).gameObject);
@@ -297,6 +305,10 @@ namespace Mods.Tests
             aim.aimDirection = Vector3.up;
             Assert.False(slot.ExecuteIfReady());
             Assert.Single(Object.FindObjectsOfType<BuffWard>());
+            // The Recycler with nothing in its aim is left to the game's own action.
+            Object.Destroy(lunar.gameObject);
+            Inventory().SetEquipmentIndex((EquipmentIndex)34);
+            Assert.True(slot.ExecuteIfReady());
         }
 
         [Fact]
