@@ -8,7 +8,7 @@ using UnityEngine;
 namespace Clamidia
 {
     [BepInDependency(R2API.R2API.PluginGUID, BepInDependency.DependencyFlags.HardDependency)]
-    [NetworkCompatibility(CompatibilityLevel.NoNeedForSync, VersionStrictness.EveryoneNeedSameModVersion)]
+    [NetworkCompatibility(CompatibilityLevel.EveryoneMustHaveMod, VersionStrictness.EveryoneNeedSameModVersion)]
     [BepInPlugin(PluginGUID, PluginName, PluginVersion)]
     [R2APISubmoduleDependency(nameof(ItemAPI), nameof(ItemDropAPI), nameof(LanguageAPI), nameof(BuffAPI), nameof(DotAPI))]
     public class Clamidia : BaseUnityPlugin
@@ -207,6 +207,7 @@ namespace Clamidia
             if (Input.GetKeyDown(KeyCode.F4))
             {
                 // Get the player body to use a position:
+                if (PlayerCharacterMasterController.instances.Count == 0 || !PlayerCharacterMasterController.instances[0].master.GetBodyObject()) return;
                 var transform = PlayerCharacterMasterController.instances[0].master.GetBodyObject().transform;
 
                 ExamplePlugin.Log.LogInfo($"Player pressed F2. Spawning our custom item at coordinates {transform.position}");

@@ -96,10 +96,10 @@ namespace ExamplePlugin
 
         private void ProjectileSpeedReduc(ProjectileSimple self)
         {
-            if (started2 == 1)
+            if (started2 == 1 && PlayerCharacterMasterController.instances.Count > 0)
             {
                 var body = PlayerCharacterMasterController.instances[0].body;
-                if (body.inventory.GetItemCount(myItemDef2.itemIndex) > 0)
+                if (body && body.inventory.GetItemCount(myItemDef2.itemIndex) > 0)
                 {
 
                     
@@ -267,7 +267,7 @@ namespace ExamplePlugin
             
 
 
-            if (started2 == 1)
+            if (started2 == 1 && PlayerCharacterMasterController.instances.Count > 0 && PlayerCharacterMasterController.instances[0].body)
             {
 
                 var body = PlayerCharacterMasterController.instances[0].body;
@@ -281,10 +281,7 @@ namespace ExamplePlugin
                     countend2 -= Time.unscaledDeltaTime;
                     if (!body.HasBuff(myItemBuff2) && countend2 > 0)
                     {
-                        SavedbaseMovespeed = 1;
-                        SavedbaseJumpCount = 0;
-                        SavedbaseJumpPower = 1;
-                        
+                        CharacterBody_UncalculateStats2(0);
                     }
 
 
@@ -295,6 +292,7 @@ namespace ExamplePlugin
 
             if (Input.GetKeyDown(KeyCode.F3))
             {
+                if (PlayerCharacterMasterController.instances.Count == 0 || !PlayerCharacterMasterController.instances[0].master.GetBodyObject()) return;
                 var transform = PlayerCharacterMasterController.instances[0].master.GetBodyObject().transform;
                 
                 Log.LogInfo($"Player pressed F3. Spawning our custom item at coordinates {transform.position}");

@@ -95,15 +95,11 @@ namespace RoR2
             }
         }
 
-        // Stand-in only: whether the body's input moves it.
+        // Stand-in only: whether the body's input moves it. As in the game, moving alone does not recalculate the stats.
         public bool isMoving
         {
             get => moving;
-            set
-            {
-                moving = value;
-                RecalculateStats();
-            }
+            set => moving = value;
         }
 
         public bool GetNotMoving() => !moving;

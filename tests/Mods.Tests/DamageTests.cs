@@ -192,11 +192,11 @@ namespace Mods.Tests
                 Game.Hit(player, victim, 1f);
             }
             Assert.Equal(100, player.GetBuffCount(ludens));
-            Game.Hit(player, victim, 10f);
-            // 7 of the 9 in range take 0.7 x 10; each of those hits (proc 0.15) adds 2 stacks again.
+            Game.Hit(player, victim, 10f, 1f, DamageType.Generic, true);
+            // 7 of the 9 in range take 0.7 x the crit's 20, not crit again; each of those hits (proc 0.15) adds 2 stacks again.
             Assert.Equal(7, DamageNumberManager.spawned.Count);
-            Assert.All(DamageNumberManager.spawned, n => Assert.Equal((7f, DamageColorIndex.Poison), (n.amount, n.color)));
-            Assert.Equal(7, others.Append(victim).Count(m => m.healthComponent.health < (m == victim ? 83f : 100f)));
+            Assert.All(DamageNumberManager.spawned, n => Assert.Equal((14f, DamageColorIndex.Poison), (n.amount, n.color)));
+            Assert.Equal(7, others.Append(victim).Count(m => m.healthComponent.health == (m == victim ? 59f : 86f)));
             Assert.Equal((100f, 14), (far.healthComponent.health, player.GetBuffCount(ludens)));
         }
 
@@ -268,6 +268,20 @@ namespace Mods.Tests
             Assert.Equal(0, player.GetBuffCount(Game.Buff("KetamineBuff")));
             Near(new[] { 7f, 15f }, player.baseMoveSpeed, player.baseJumpPower);
             Assert.Equal(1, player.baseJumpCount);
+            // Buffs gone before the countdown ends: the stats are taken back all the same.
+            UnityEngine.Random.InitState(18);
+            Game.Hit(player, Monster(5f), 1000f);
+            Assert.Equal(7.35f, player.baseMoveSpeed, 0.001f);
+            player.ClearTimedBuffs(Game.Buff("KetamineBuff"));
+            Game.Frame();
+            Near(new[] { 7f, 15f }, player.baseMoveSpeed, player.baseJumpPower);
+            // With the player's body gone, neither the countdown nor a projectile's start fails.
+            Object.Destroy(player.gameObject);
+            projectile = new GameObject("Bolt").AddComponent<ProjectileSimple>();
+            projectile.desiredForwardSpeed = 50f;
+            Game.Frame();
+            Assert.Empty(Debug.exceptions);
+            Assert.Equal(50f, projectile.desiredForwardSpeed);
         }
 
         [Fact]

@@ -1,7 +1,9 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BepInEx.Bootstrap;
 using BepInEx.Logging;
+using R2API.Utils;
 using RoR2;
 using Xunit;
 
@@ -18,6 +20,8 @@ namespace Mods.Tests
             Assert.Single(Game.LoadLines, l => l.Contains(":       ATG]"));
             var items = Enumerable.Range(122, ItemCatalog.itemCount - 122).Select(i => ItemCatalog.GetItemDef((ItemIndex)i)).ToList();
             Assert.Equal(21, items.Count);
+            // Only ATG, which adds no item, lets players without the mod join.
+            Assert.Equal(new[] { "ATG" }, Chainloader.PluginInfos.Values.Where(p => p.Instance.GetType().GetCustomAttribute<NetworkCompatibility>()?.CompatibilityLevel == CompatibilityLevel.NoNeedForSync).Select(p => p.Metadata.Name));
             Assert.Equal(items.Count, items.Select(d => d.nameToken).Distinct().Count());
             var judas = Game.Item("EXAMPLE_Judas_NAME");
             Assert.True(judas.itemIndex >= (ItemIndex)122);

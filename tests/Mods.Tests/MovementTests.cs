@@ -29,7 +29,12 @@ namespace Mods.Tests
             body.inventory.GiveItem(Game.Item("EXAMPLE_MyersBoot_NAME").itemIndex, 2);
             Assert.Equal(9f, body.moveSpeed, 4);
             body.isMoving = true;
+            Game.Frame();
             Assert.Equal(13.5f, body.moveSpeed, 4);
+            body.isMoving = false;
+            Game.Frame();
+            Assert.Equal(9f, body.moveSpeed, 4);
+            body.isMoving = true;
             body.isSprinting = true;
             Assert.Equal(9f * 1.45f, body.moveSpeed, 4);
         }

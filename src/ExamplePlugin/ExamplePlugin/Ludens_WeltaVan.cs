@@ -9,7 +9,7 @@ using ExamplePlugin;
 namespace Ludens
 {
     [BepInDependency(R2API.R2API.PluginGUID, BepInDependency.DependencyFlags.HardDependency)]
-    [NetworkCompatibility(CompatibilityLevel.NoNeedForSync, VersionStrictness.EveryoneNeedSameModVersion)]
+    [NetworkCompatibility(CompatibilityLevel.EveryoneMustHaveMod, VersionStrictness.EveryoneNeedSameModVersion)]
 
     [BepInPlugin(PluginGUID, PluginName, PluginVersion)]
     [R2APISubmoduleDependency(nameof(ItemAPI), nameof(ItemDropAPI), nameof(LanguageAPI), nameof(BuffAPI), nameof(DotAPI))]
@@ -121,7 +121,7 @@ namespace Ludens
                             damageInfo3.procCoefficient = report.damageInfo.procCoefficient * 0.15f;
                             damageInfo3.damage = (0.35f + count3 * 0.35f)*report.damageDealt;
                             damageInfo3.damageType = report.damageInfo.damageType;
-                            damageInfo3.crit = report.damageInfo.crit;
+                            damageInfo3.crit = false;
                             damageInfo3.procChainMask = default(ProcChainMask);
                             damageInfo3.attacker = report.attacker;
                             damageInfo3.inflictor = report.damageInfo.inflictor;
@@ -173,6 +173,7 @@ namespace Ludens
             
             if (Input.GetKeyDown(KeyCode.F4))
             {
+                if (PlayerCharacterMasterController.instances.Count == 0 || !PlayerCharacterMasterController.instances[0].master.GetBodyObject()) return;
                 Transform currTransform = PlayerCharacterMasterController.instances[0].master.GetBodyObject().transform;
                 Log.LogInfo(string.Format("Player pressed F2. Spawning our custom item at coordinates {0}", currTransform.position));
             }

@@ -8,7 +8,7 @@ using ExamplePlugin;
 namespace MyersBoot
 {
     [BepInDependency(R2API.R2API.PluginGUID, BepInDependency.DependencyFlags.HardDependency)]
-    [NetworkCompatibility(CompatibilityLevel.NoNeedForSync, VersionStrictness.EveryoneNeedSameModVersion)]
+    [NetworkCompatibility(CompatibilityLevel.EveryoneMustHaveMod, VersionStrictness.EveryoneNeedSameModVersion)]
 
     [BepInPlugin(PluginGUID, PluginName, PluginVersion)]
     [R2APISubmoduleDependency(nameof(ItemAPI), nameof(ItemDropAPI), nameof(LanguageAPI), nameof(BuffAPI))]
@@ -49,6 +49,11 @@ namespace MyersBoot
                 orig(self);
                 NetworkSync(self);
             };
+            On.RoR2.CharacterBody.OnInventoryChanged += (orig, self) =>
+            {
+                self.AddItemBehavior<MyersBootBehavior>(self.inventory.GetItemCount(myItemDef));
+                orig(self);
+            };
 
             Log.LogInfo(nameof(Awake) + " done.");
         }
@@ -82,8 +87,23 @@ namespace MyersBoot
         {
             if (Input.GetKeyDown(KeyCode.F5))
             {
+                if (PlayerCharacterMasterController.instances.Count == 0 || !PlayerCharacterMasterController.instances[0].master.GetBodyObject()) return;
                 Transform currTransform = PlayerCharacterMasterController.instances[0].master.GetBodyObject().transform;
                 Log.LogInfo(string.Format("Player pressed F2. Spawning our custom item at coordinates {0}", currTransform.position));
+            }
+        }
+    }
+
+    // Moving alone does not recalculate the stats: the boot asks for it when walking starts or stops.
+    public class MyersBootBehavior : CharacterBody.ItemBehavior
+    {
+        bool walking;
+        public void FixedUpdate()
+        {
+            if (walking != (!body.GetNotMoving() && !body._isSprinting))
+            {
+                walking = !walking;
+                body.RecalculateStats();
             }
         }
     }
