@@ -14,7 +14,7 @@ namespace Ludens
     [BepInPlugin(PluginGUID, PluginName, PluginVersion)]
     [R2APISubmoduleDependency(nameof(ItemAPI), nameof(ItemDropAPI), nameof(LanguageAPI), nameof(BuffAPI), nameof(DotAPI))]
 
-    public class KrakenSlayer : BaseUnityPlugin
+    public class Ludens : BaseUnityPlugin
     {
         public const string PluginGUID = "WeltaVan.Ludens";
         public const string PluginAuthor = "WeltaVan";

@@ -18,7 +18,7 @@ namespace UnfocusedCrystal
     [NetworkCompatibility(CompatibilityLevel.EveryoneMustHaveMod, VersionStrictness.EveryoneNeedSameModVersion)]
     [BepInPlugin(PluginGUID, PluginName, PluginVersion)]
     [R2APISubmoduleDependency(nameof(ItemAPI), nameof(ItemDropAPI), nameof(LanguageAPI), nameof(BuffAPI))] 
-    public class Thornmail : BaseUnityPlugin
+    public class UnfocusedCrystal : BaseUnityPlugin
     {
         public const string PluginGUID = "WeltaVan" + "." + "UnfocusedCrystal";
         public const string PluginAuthor = "WeltaVan";

@@ -4,7 +4,7 @@ using R2API.Utils;
 using RoR2;
 using UnityEngine;
 
-namespace Planula
+namespace BetterChrono
 {
     [BepInDependency(R2API.R2API.PluginGUID, BepInDependency.DependencyFlags.HardDependency)]
     [NetworkCompatibility(CompatibilityLevel.EveryoneMustHaveMod, VersionStrictness.EveryoneNeedSameModVersion)]
