@@ -74,28 +74,28 @@ namespace Cocaine
             On.RoR2.CharacterBody.OnSprintStop += (orig, self) =>
             {
                 orig(self);
-                NetworkUpdateStart(self);
+                ClearStacks(self);
             };
             On.RoR2.CharacterBody.RecalculateStats += (orig, self) =>
             {
                 orig(self);
-                NetworkSync(self);
+                AdjustStats(self);
             };
             On.RoR2.CharacterBody.OnInventoryChanged += (orig, self) =>
             {
-                NetworkAddBehavior(self);
+                UpdateItemBehavior(self);
                 orig(self);
             };
 
             ExamplePlugin.Log.LogInfo(nameof(Awake) + " done.");
         }
 
-        private void NetworkAddBehavior(CharacterBody self)
+        private void UpdateItemBehavior(CharacterBody self)
         {
             self.AddItemBehavior<CocaineBehavior>(self.inventory.GetItemCount(Cocaine.myItemDef));
         }
 
-        private void NetworkUpdateStart(CharacterBody self)
+        private void ClearStacks(CharacterBody self)
         {
             if (self.inventory)
             {
@@ -135,7 +135,7 @@ namespace Cocaine
             }
         }
 
-        private void NetworkSync(CharacterBody self)
+        private void AdjustStats(CharacterBody self)
         {
             if (self.inventory)
             {

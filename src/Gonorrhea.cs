@@ -64,14 +64,14 @@ namespace Gonorrhea
             On.RoR2.CharacterBody.RecalculateStats += (orig, self) =>
             {
                 orig(self);
-                NetworkSync(self);
+                AdjustStats(self);
             };
             GlobalEventManager.onServerDamageDealt += GlobalEventManager_onServerDamageDealt;
 
             ExamplePlugin.Log.LogInfo(nameof(Awake) + " done.");
         }
 
-        private void NetworkSync(CharacterBody self)
+        private void AdjustStats(CharacterBody self)
         {
             if (self.inventory)
             {

@@ -63,14 +63,14 @@ namespace Planula
             GlobalEventManager.onServerDamageDealt += GlobalEventManager_onServerDamageDealt;
             On.RoR2.CharacterBody.OnInventoryChanged += (orig, self) =>
             {
-                NetworkSwitchOut(self);
+                ReplaceGameItem(self);
                 orig(self);
             };
 
             ExamplePlugin.Log.LogInfo(nameof(Awake) + " done.");
         }
 
-        private void NetworkSwitchOut(CharacterBody self)
+        private void ReplaceGameItem(CharacterBody self)
         {
             if (self.inventory.GetItemCount(RoR2Content.Items.ParentEgg) > 0)
             {

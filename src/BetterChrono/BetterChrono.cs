@@ -54,20 +54,20 @@ namespace BetterChrono
 
             On.RoR2.CharacterBody.OnInventoryChanged += (orig, self) =>
             {
-                NetworkSwitchOut(self);
+                ReplaceGameItem(self);
                 orig(self);
             };
 
             On.RoR2.CharacterBody.RecalculateStats += (orig, self) =>
             {
                 orig(self);
-                NetworkSync(self);
+                AdjustStats(self);
                 
             };
 
             ExamplePlugin.Log.LogInfo("Awake done.");
         }
-        private void NetworkSwitchOut(CharacterBody self)
+        private void ReplaceGameItem(CharacterBody self)
         {
             if (self.inventory)
             {
@@ -99,7 +99,7 @@ namespace BetterChrono
             }
         }
 
-        private void NetworkSync(CharacterBody self)
+        private void AdjustStats(CharacterBody self)
         {
             if (self.inventory)
             {

@@ -85,7 +85,7 @@ namespace Kraken
             On.RoR2.CharacterBody.RecalculateStats += (orig, self) =>
             {
                 orig(self);
-                NetworkSync(self);
+                AdjustStats(self);
             };
 
             // This line of log will appear in the bepinex console when the Awake method is done.
@@ -98,7 +98,7 @@ namespace Kraken
 
 
         
-        private void NetworkSync(CharacterBody self)
+        private void AdjustStats(CharacterBody self)
         {
             if (self.inventory)
             {

@@ -67,7 +67,7 @@ namespace Uno
             On.RoR2.CharacterBody.RecalculateStats += (orig, self) =>
             {
                 orig(self);
-                NetworkSync(self);
+                AdjustStats(self);
             };
 
 
@@ -75,7 +75,7 @@ namespace Uno
             ExamplePlugin.Log.LogInfo(nameof(Awake) + " done.");
         }
 
-        private void NetworkSync(CharacterBody self)
+        private void AdjustStats(CharacterBody self)
         {
             if (self.inventory)
             {
@@ -180,7 +180,7 @@ namespace Uno
             ExamplePlugin.Log.LogInfo(nameof(Awake) + " done.");
         }
 
-        private void NetworkSync(CharacterBody self)
+        private void AdjustStats(CharacterBody self)
         {
         }
 

@@ -86,14 +86,14 @@ namespace Henbane
             On.RoR2.CharacterBody.RecalculateStats += (orig, self) =>
             {
                 orig(self);
-                NetworkSync(self);
+                AdjustStats(self);
             };
 
             // This line of log will appear in the bepinex console when the Awake method is done.
             ExamplePlugin.Log.LogInfo(nameof(Awake) + " done.");
         }
 
-        private void NetworkSync(CharacterBody self)
+        private void AdjustStats(CharacterBody self)
         {
             if (self.inventory)
             {

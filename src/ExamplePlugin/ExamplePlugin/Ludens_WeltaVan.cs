@@ -54,13 +54,13 @@ namespace Ludens
             On.RoR2.CharacterBody.RecalculateStats += (orig, self) =>
             {
                 orig(self);
-                NetworkSync(self);
+                AdjustStats(self);
             };
 
             Log.LogInfo(nameof(Awake) + " done.");
         }
 
-        private void NetworkSync(CharacterBody self)
+        private void AdjustStats(CharacterBody self)
         {
             if(!!self.inventory)
             {

@@ -51,7 +51,7 @@ namespace Marijuana
             BuffAPI.Add(new CustomBuff(myItemBuff));
             On.RoR2.CharacterBody.OnInventoryChanged += (orig, self) =>
             {
-                NetworkAddBehavior(self);
+                UpdateItemBehavior(self);
                 orig(self);
             };
 
@@ -59,7 +59,7 @@ namespace Marijuana
             Log.LogInfo(nameof(Awake) + " done.");
         }
 
-        private void NetworkAddBehavior(CharacterBody self)
+        private void UpdateItemBehavior(CharacterBody self)
         {
             self.AddItemBehavior<MarijuanaBehavior>(self.inventory.GetItemCount(myItemDef));
 

@@ -47,7 +47,7 @@ namespace MyersBoot
             On.RoR2.CharacterBody.RecalculateStats += (orig, self) =>
             {
                 orig(self);
-                NetworkSync(self);
+                AdjustStats(self);
             };
             On.RoR2.CharacterBody.OnInventoryChanged += (orig, self) =>
             {
@@ -58,7 +58,7 @@ namespace MyersBoot
             Log.LogInfo(nameof(Awake) + " done.");
         }
 
-        private void NetworkSync(CharacterBody self)
+        private void AdjustStats(CharacterBody self)
         {
             CharacterBody body = self;
             if (!!body.inventory)

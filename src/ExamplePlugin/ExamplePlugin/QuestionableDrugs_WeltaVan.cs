@@ -55,13 +55,13 @@ namespace ExamplePlugin
             On.RoR2.CharacterBody.RecalculateStats += (orig, self) =>
             {
                 orig(self);
-                NetworkSync(self);
+                AdjustStats(self);
             };
 
 
             Log.LogInfo(nameof(Awake) + " done.");
         }
-        private void NetworkSync(CharacterBody self)
+        private void AdjustStats(CharacterBody self)
         {
             CharacterBody body = self;
             if (!!body.inventory)

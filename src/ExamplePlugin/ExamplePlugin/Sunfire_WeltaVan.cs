@@ -45,27 +45,27 @@ namespace Sunfire
             ItemAPI.Add(new CustomItem(myItemDef3, displayRules));
             On.RoR2.CharacterBody.OnInventoryChanged += (orig, self) =>
             {
-                NetworkAddBehavior(self);
+                UpdateItemBehavior(self);
                 orig(self);
             };
             
             On.RoR2.CharacterBody.RecalculateStats += (orig, self) =>
             {
                 orig(self);
-                NetworkSync(self);
+                AdjustStats(self);
             };
 
 
             Log.LogInfo(nameof(Awake) + " done.");
         }
 
-        private void NetworkAddBehavior(CharacterBody self)
+        private void UpdateItemBehavior(CharacterBody self)
         {
             self.AddItemBehavior<SunfireBehavior>(self.inventory.GetItemCount(myItemDef3));
 
         }
 
-        private void NetworkSync(CharacterBody self)
+        private void AdjustStats(CharacterBody self)
         {
             CharacterBody body3 = self;
             if (!!body3.inventory)

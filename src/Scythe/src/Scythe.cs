@@ -73,12 +73,12 @@ namespace Scythe
             GlobalEventManager.onServerDamageDealt += GlobalEventManager_onServerDamageDealt;
             On.RoR2.CharacterBody.OnInventoryChanged += (orig, self) =>
             {
-                NetworkAddBehavior(self);
+                UpdateItemBehavior(self);
                 orig(self);
             };
             
         }
-        private void NetworkAddBehavior(CharacterBody self)
+        private void UpdateItemBehavior(CharacterBody self)
         {
             self.AddItemBehavior<ScytheBehavior>(self.inventory.GetItemCount(myItemDef));
         }

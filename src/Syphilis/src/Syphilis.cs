@@ -64,7 +64,7 @@ namespace Syphilis
             On.RoR2.CharacterBody.OnClientBuffsChanged += (orig, self) =>
             {
                 orig(self);
-                NetworkSync(self);
+                AdjustStats(self);
             };
 
             Log.LogInfo("Awake done.");
@@ -74,7 +74,7 @@ namespace Syphilis
 
         int started3 = 0;
 
-        private void NetworkSync(CharacterBody self)
+        private void AdjustStats(CharacterBody self)
         {
 
         }
