@@ -141,10 +141,10 @@ namespace Cocaine
             {
                 if (self.GetBuffCount(myItemBuff) > 0)
                 {
-                    int itemCount = self.GetBuffCount(myItemBuff);
-                    int itembaseCount = self.inventory.GetItemCount(myItemDef);
-                    self.moveSpeed += (float)((self.baseMoveSpeed + self.levelMoveSpeed * (self.level - 1f)) * 1.45) * (float)(itemCount * 0.005 * itembaseCount);
-                    self.attackSpeed += self.baseAttackSpeed * (float)(itemCount * 0.02 * itembaseCount);
+                    int buffCount = self.GetBuffCount(myItemBuff);
+                    int itemCount = self.inventory.GetItemCount(myItemDef);
+                    self.moveSpeed += (float)((self.baseMoveSpeed + self.levelMoveSpeed * (self.level - 1f)) * 1.45) * (float)(buffCount * 0.005 * itemCount);
+                    self.attackSpeed += self.baseAttackSpeed * (float)(buffCount * 0.02 * itemCount);
                 }
             }
         }

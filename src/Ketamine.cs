@@ -18,9 +18,9 @@ namespace ExamplePlugin
 
     internal class Ketamine : BaseUnityPlugin
     {
-         private float countend2 = 0;
-           private int started2 = 0;
-        private int stats_adjusted2 = 0;
+         private float countdown = 0;
+           private int started = 0;
+        private int statsAdjusted = 0;
         private float SavedbaseMovespeed = 0;
         private int SavedbaseJumpCount = 0;
         private float SavedbaseJumpPower = 0;
@@ -96,7 +96,7 @@ namespace ExamplePlugin
 
         private void ProjectileSpeedReduc(ProjectileSimple self)
         {
-            if (started2 == 1 && PlayerCharacterMasterController.instances.Count > 0)
+            if (started == 1 && PlayerCharacterMasterController.instances.Count > 0)
             {
                 var body = PlayerCharacterMasterController.instances[0].body;
                 if (body && body.inventory.GetItemCount(myItemDef2.itemIndex) > 0)
@@ -129,9 +129,9 @@ namespace ExamplePlugin
 
                 if (itemCount > 0)
                 {
-                    if (started2 == 0)
+                    if (started == 0)
                     {
-                        started2 = 1;
+                        started = 1;
                     }
                     
 
@@ -152,15 +152,15 @@ namespace ExamplePlugin
 
                             body.AddTimedBuff(myItemBuff2, (5+ (itemCount * 10)), 10);
                         }
-                        countend2 = 5 + (itemCount * 10);
+                        countdown = 5 + (itemCount * 10);
 
 
                         if (count > 1)
-                            CharacterBody_UncalculateStats2(1);
+                            RestoreBaseStats(1);
                         else
                         {
                             
-                            CharacterBody_RecalculateStats2();
+                            RaiseBaseStats();
                           
                            
                         }
@@ -174,12 +174,12 @@ namespace ExamplePlugin
             }
         }
 
-        private void CharacterBody_UncalculateStats2(int calc)
+        private void RestoreBaseStats(int calc)
         {
 
             var body = PlayerCharacterMasterController.instances[0].body;
 
-            if (stats_adjusted2 == 1)
+            if (statsAdjusted == 1)
             {
                 body.baseMoveSpeed /= SavedbaseMovespeed;
                 body.baseJumpCount -= SavedbaseJumpCount;
@@ -190,7 +190,7 @@ namespace ExamplePlugin
 
                 body.RecalculateStats();
 
-                stats_adjusted2 = 0;
+                statsAdjusted = 0;
             }
 
 
@@ -198,7 +198,7 @@ namespace ExamplePlugin
             {
 
                 
-                CharacterBody_RecalculateStats2();
+                RaiseBaseStats();
                
 
 
@@ -208,12 +208,12 @@ namespace ExamplePlugin
 
         }
 
-        private void CharacterBody_RecalculateStats2()
+        private void RaiseBaseStats()
         {
-            if (started2 == 1)
+            if (started == 1)
             {
                 var body = PlayerCharacterMasterController.instances[0].body;
-                if (body.HasBuff(myItemBuff2) && stats_adjusted2 == 0)
+                if (body.HasBuff(myItemBuff2) && statsAdjusted == 0)
                 {
                     SavedbaseMovespeed = 1f + (0.05f * body.GetBuffCount(myItemBuff2) * (0.5f + body.inventory.GetItemCount(myItemDef2.itemIndex) * 0.5f));
                     SavedbaseJumpCount = Mathf.RoundToInt(body.GetBuffCount(myItemBuff2) / 4 * (0.66f + body.inventory.GetItemCount(myItemDef2.itemIndex) * 0.34f));
@@ -224,7 +224,7 @@ namespace ExamplePlugin
                     body.baseJumpCount += Mathf.RoundToInt(body.GetBuffCount(myItemBuff2) / 4 * (0.66f + body.inventory.GetItemCount(myItemDef2.itemIndex) * 0.34f));
                     body.baseJumpPower *= 1f + (0.05f * body.GetBuffCount(myItemBuff2) * (0.5f + body.inventory.GetItemCount(myItemDef2.itemIndex) * 0.5f));
 
-                    stats_adjusted2 = 1;
+                    statsAdjusted = 1;
                 }
 
                 
@@ -267,21 +267,21 @@ namespace ExamplePlugin
             
 
 
-            if (started2 == 1 && PlayerCharacterMasterController.instances.Count > 0 && PlayerCharacterMasterController.instances[0].body)
+            if (started == 1 && PlayerCharacterMasterController.instances.Count > 0 && PlayerCharacterMasterController.instances[0].body)
             {
 
                 var body = PlayerCharacterMasterController.instances[0].body;
-                if (countend2 < 0)
+                if (countdown < 0)
                 {
                     body.ClearTimedBuffs(myItemBuff2);
-                    CharacterBody_UncalculateStats2(0);
+                    RestoreBaseStats(0);
                 }
                 else
                 {
-                    countend2 -= Time.unscaledDeltaTime;
-                    if (!body.HasBuff(myItemBuff2) && countend2 > 0)
+                    countdown -= Time.unscaledDeltaTime;
+                    if (!body.HasBuff(myItemBuff2) && countdown > 0)
                     {
-                        CharacterBody_UncalculateStats2(0);
+                        RestoreBaseStats(0);
                     }
 
 

@@ -265,11 +265,11 @@ namespace ChampionsRingCore
                     }
                     spawnPosition /= bodies;
                     spawnPosition.y += 50f;
-                    GameObject mywObject = MasterCatalog.FindMasterPrefab("ScavLunar" + bazaarVisitNumber.ToString() + "Master");
-                    GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(mywObject, spawnPosition, Quaternion.identity);
+                    GameObject scavMasterPrefab = MasterCatalog.FindMasterPrefab("ScavLunar" + bazaarVisitNumber.ToString() + "Master");
+                    GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(scavMasterPrefab, spawnPosition, Quaternion.identity);
                     CharacterMaster component = gameObject.GetComponent<CharacterMaster>();
                     NetworkServer.Spawn(gameObject);
-                    component.SpawnBody(mywObject.GetComponent<CharacterMaster>().bodyPrefab, spawnPosition, Quaternion.identity);
+                    component.SpawnBody(scavMasterPrefab.GetComponent<CharacterMaster>().bodyPrefab, spawnPosition, Quaternion.identity);
                 }
 
                 //grant finisher
@@ -590,14 +590,14 @@ namespace ChampionsRingCore
                     };
                     SpawnCard spawnCardMilitaryUpgrade = Resources.Load<SpawnCard>("SpawnCards/InteractableSpawnCard/iscDuplicatorMilitary");
                     spawnCardMilitaryUpgrade.DoSpawn(new Vector3(-77.7f, -22.5f, -77.5f), Quaternion.Euler(new Vector3(0.1f, 90f, 0.1f)), new DirectorSpawnRequest(spawnCardMilitaryUpgrade, placementRuleFinal, new Xoroshiro128Plus(0ul)));
-                    SpawnCard spawnCardMilitaryLarge = Resources.Load<SpawnCard>("SpawnCards/InteractableSpawnCard/iscDuplicatorLarge");
-                    spawnCardMilitaryLarge.DoSpawn(new Vector3(-82.5f, -22.5f, -77.8f), Quaternion.Euler(new Vector3(0.1f, 180f, 0.1f)), new DirectorSpawnRequest(spawnCardMilitaryLarge, placementRuleFinal, new Xoroshiro128Plus(0ul)));
-                    spawnCardMilitaryLarge.DoSpawn(new Vector3(-85.8f, -22.5f, -76.1f), Quaternion.Euler(new Vector3(0.1f, 270f, 0.1f)), new DirectorSpawnRequest(spawnCardMilitaryLarge, placementRuleFinal, new Xoroshiro128Plus(0ul)));
-                    SpawnCard spawnCardRed = Resources.Load<SpawnCard>("SpawnCards/InteractableSpawnCard/iscDuplicator");
-                    spawnCardRed.DoSpawn(new Vector3(-88.7f, -22.5f, -70.3f), Quaternion.Euler(new Vector3(0.1f, 360f, 0.1f)), new DirectorSpawnRequest(spawnCardRed, placementRuleFinal, new Xoroshiro128Plus(0ul)));
-                    spawnCardRed.DoSpawn(new Vector3(-92.4f, -22.5f, -68.6f), Quaternion.Euler(new Vector3(0.1f, 450f, 0.1f)), new DirectorSpawnRequest(spawnCardRed, placementRuleFinal, new Xoroshiro128Plus(0ul)));
-                    spawnCardRed.DoSpawn(new Vector3(-95.9f, -22.5f, -66.3f), Quaternion.Euler(new Vector3(0.1f, 540f, 0.1f)), new DirectorSpawnRequest(spawnCardRed, placementRuleFinal, new Xoroshiro128Plus(0ul)));
-                    spawnCardRed.DoSpawn(new Vector3(-101.9f, -22.5f, -64.1f), Quaternion.Euler(new Vector3(0.1f, 630f, 0.1f)), new DirectorSpawnRequest(spawnCardRed, placementRuleFinal, new Xoroshiro128Plus(0ul)));
+                    SpawnCard spawnCardLarge = Resources.Load<SpawnCard>("SpawnCards/InteractableSpawnCard/iscDuplicatorLarge");
+                    spawnCardLarge.DoSpawn(new Vector3(-82.5f, -22.5f, -77.8f), Quaternion.Euler(new Vector3(0.1f, 180f, 0.1f)), new DirectorSpawnRequest(spawnCardLarge, placementRuleFinal, new Xoroshiro128Plus(0ul)));
+                    spawnCardLarge.DoSpawn(new Vector3(-85.8f, -22.5f, -76.1f), Quaternion.Euler(new Vector3(0.1f, 270f, 0.1f)), new DirectorSpawnRequest(spawnCardLarge, placementRuleFinal, new Xoroshiro128Plus(0ul)));
+                    SpawnCard spawnCardDuplicator = Resources.Load<SpawnCard>("SpawnCards/InteractableSpawnCard/iscDuplicator");
+                    spawnCardDuplicator.DoSpawn(new Vector3(-88.7f, -22.5f, -70.3f), Quaternion.Euler(new Vector3(0.1f, 360f, 0.1f)), new DirectorSpawnRequest(spawnCardDuplicator, placementRuleFinal, new Xoroshiro128Plus(0ul)));
+                    spawnCardDuplicator.DoSpawn(new Vector3(-92.4f, -22.5f, -68.6f), Quaternion.Euler(new Vector3(0.1f, 450f, 0.1f)), new DirectorSpawnRequest(spawnCardDuplicator, placementRuleFinal, new Xoroshiro128Plus(0ul)));
+                    spawnCardDuplicator.DoSpawn(new Vector3(-95.9f, -22.5f, -66.3f), Quaternion.Euler(new Vector3(0.1f, 540f, 0.1f)), new DirectorSpawnRequest(spawnCardDuplicator, placementRuleFinal, new Xoroshiro128Plus(0ul)));
+                    spawnCardDuplicator.DoSpawn(new Vector3(-101.9f, -22.5f, -64.1f), Quaternion.Euler(new Vector3(0.1f, 630f, 0.1f)), new DirectorSpawnRequest(spawnCardDuplicator, placementRuleFinal, new Xoroshiro128Plus(0ul)));
                 }
 
                 if (scrapper)
@@ -838,12 +838,12 @@ namespace ChampionsRingCore
                         {
                             SpawnCard spawnCardMilitaryUpgrade = Resources.Load<SpawnCard>("SpawnCards/InteractableSpawnCard/iscDuplicatorMilitary");
                             spawnCardMilitaryUpgrade.DoSpawn(new Vector3(-72.2f, -26.5f, -72.7f), Quaternion.Euler(new Vector3(0.1f, 90f, 0.1f)), new DirectorSpawnRequest(spawnCardMilitaryUpgrade, placementRuleFinal, new Xoroshiro128Plus(0ul)));
-                            SpawnCard spawnCardRed = Resources.Load<SpawnCard>("SpawnCards/InteractableSpawnCard/iscDuplicatorLarge");
-                            spawnCardRed.DoSpawn(new Vector3(-74.1f, -24.6f, -65f), Quaternion.Euler(new Vector3(0.1f, 180f, 0.1f)), new DirectorSpawnRequest(spawnCardRed, placementRuleFinal, new Xoroshiro128Plus(0ul)));
-                            spawnCardRed.DoSpawn(new Vector3(-77.8f, -24.7f, -61.8f), Quaternion.Euler(new Vector3(0.1f, 270f, 0.1f)), new DirectorSpawnRequest(spawnCardRed, placementRuleFinal, new Xoroshiro128Plus(0ul)));
-                            SpawnCard spawnCardLarge = Resources.Load<SpawnCard>("SpawnCards/InteractableSpawnCard/iscDuplicator");
-                            spawnCardLarge.DoSpawn(new Vector3(-98.2f, -22.2f, -63.7f), Quaternion.Euler(new Vector3(0.1f, 360f, 0.1f)), new DirectorSpawnRequest(spawnCardLarge, placementRuleFinal, new Xoroshiro128Plus(0ul)));
-                            spawnCardLarge.DoSpawn(new Vector3(-104.3f, -22.3f, -60.4f), Quaternion.Euler(new Vector3(0.1f, 360f, 0.1f)), new DirectorSpawnRequest(spawnCardLarge, placementRuleFinal, new Xoroshiro128Plus(0ul)));
+                            SpawnCard spawnCardLarge = Resources.Load<SpawnCard>("SpawnCards/InteractableSpawnCard/iscDuplicatorLarge");
+                            spawnCardLarge.DoSpawn(new Vector3(-74.1f, -24.6f, -65f), Quaternion.Euler(new Vector3(0.1f, 180f, 0.1f)), new DirectorSpawnRequest(spawnCardLarge, placementRuleFinal, new Xoroshiro128Plus(0ul)));
+                            spawnCardLarge.DoSpawn(new Vector3(-77.8f, -24.7f, -61.8f), Quaternion.Euler(new Vector3(0.1f, 270f, 0.1f)), new DirectorSpawnRequest(spawnCardLarge, placementRuleFinal, new Xoroshiro128Plus(0ul)));
+                            SpawnCard spawnCardDuplicator = Resources.Load<SpawnCard>("SpawnCards/InteractableSpawnCard/iscDuplicator");
+                            spawnCardDuplicator.DoSpawn(new Vector3(-98.2f, -22.2f, -63.7f), Quaternion.Euler(new Vector3(0.1f, 360f, 0.1f)), new DirectorSpawnRequest(spawnCardDuplicator, placementRuleFinal, new Xoroshiro128Plus(0ul)));
+                            spawnCardDuplicator.DoSpawn(new Vector3(-104.3f, -22.3f, -60.4f), Quaternion.Euler(new Vector3(0.1f, 360f, 0.1f)), new DirectorSpawnRequest(spawnCardDuplicator, placementRuleFinal, new Xoroshiro128Plus(0ul)));
                         }
                         if (yellowPrinters && focusPrinters)
                         {

@@ -134,7 +134,7 @@ namespace Kraken
             {
 
 
-                    int itemCount4 = attackerBody.inventory.GetItemCount(myItemDef3);
+                    int itemCount = attackerBody.inventory.GetItemCount(myItemDef3);
 
                     if (report.dotType <= 0)
                     {
@@ -163,7 +163,7 @@ namespace Kraken
                             {
                                 DamageInfo damageInfo = new DamageInfo();
                                 damageInfo.procCoefficient = 0;
-                                damageInfo.damage = (report.victimBody.healthComponent.health + report.victimBody.healthComponent.shield) * (1f - Mathf.Pow(0.96f, (itemCount4 + 1)));
+                                damageInfo.damage = (report.victimBody.healthComponent.health + report.victimBody.healthComponent.shield) * (1f - Mathf.Pow(0.96f, (itemCount + 1)));
                                 damageInfo.damageType = DamageType.NonLethal;
                                 damageInfo.crit = false;
                                 damageInfo.attacker = report.attacker;

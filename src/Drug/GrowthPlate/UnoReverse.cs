@@ -197,20 +197,20 @@ namespace Uno
             {
                 return;
             }
-            CharacterBody attackerBody = report.victimBody;
+            CharacterBody victimBody = report.victimBody;
 
-            if (attackerBody.inventory)
+            if (victimBody.inventory)
             {
 
 
 
-                int itemCount4 = attackerBody.inventory.GetItemCount(myItemDef3);
+                int itemCount = victimBody.inventory.GetItemCount(myItemDef3);
 
-                if (itemCount4 > 0 && report.damageInfo.damageType != DamageType.BypassArmor && (int)report.damageInfo.damageType != 1 << 21)
+                if (itemCount > 0 && report.damageInfo.damageType != DamageType.BypassArmor && (int)report.damageInfo.damageType != 1 << 21)
                 {
 
                     
-                    if (Util.CheckRoll(100f * (1 - (1 / (1 + (.0750f * itemCount4)))) ,0f, report.victimBody.master))
+                    if (Util.CheckRoll(100f * (1 - (1 / (1 + (.0750f * itemCount)))) ,0f, report.victimBody.master))
                     {
                         DamageInfo damageInfo = new DamageInfo();
                         damageInfo.damage = report.damageInfo.damage;

@@ -127,7 +127,7 @@ namespace Henbane
                 if (attackerBody.inventory.GetItemCount(myItemDef3) > 0)
                 {
 
-                    int itemCount4 = attackerBody.inventory.GetItemCount(myItemDef3);
+                    int itemCount = attackerBody.inventory.GetItemCount(myItemDef3);
 
                     if (report.dotType <= 0)
                     {

@@ -77,11 +77,11 @@ namespace Ludens
                 return;
             if (!report.victim || !report.victimBody)
                 return;
-            CharacterBody body3 = report.attackerBody;
-            if (!!body3.inventory && body3.inventory.GetItemCount(myItemDef3) > 0)
+            CharacterBody body = report.attackerBody;
+            if (!!body.inventory && body.inventory.GetItemCount(myItemDef3) > 0)
             {
 
-                int count3 = body3.inventory.GetItemCount(myItemDef3);
+                int itemCount = body.inventory.GetItemCount(myItemDef3);
 
                 if (report.damageInfo.procCoefficient > 0f)//proc check
                 {
@@ -104,7 +104,7 @@ namespace Ludens
                         if (report.attackerBody.GetBuffCount(myItemBuff3) >= 100)
                         {
                             report.attackerBody.SetBuffCount(myItemBuff3.buffIndex, 0);
-                            int counter3 = 0;
+                            int hitCount = 0;
                             int length = 7;
                             List<HurtBox> candidateHurtBoxes = new List<HurtBox>();
                             SphereSearch sphereSearch = new SphereSearch();
@@ -117,15 +117,15 @@ namespace Ludens
                             sphereSearch.FilterCandidatesByDistinctHurtBoxEntities();
                             sphereSearch.GetHurtBoxes(candidateHurtBoxes);
 
-                            DamageInfo damageInfo3 = new DamageInfo();
-                            damageInfo3.procCoefficient = report.damageInfo.procCoefficient * 0.15f;
-                            damageInfo3.damage = (0.35f + count3 * 0.35f)*report.damageDealt;
-                            damageInfo3.damageType = report.damageInfo.damageType;
-                            damageInfo3.crit = false;
-                            damageInfo3.procChainMask = default(ProcChainMask);
-                            damageInfo3.attacker = report.attacker;
-                            damageInfo3.inflictor = report.damageInfo.inflictor;
-                            damageInfo3.dotIndex = report.damageInfo.dotIndex;
+                            DamageInfo damageInfo = new DamageInfo();
+                            damageInfo.procCoefficient = report.damageInfo.procCoefficient * 0.15f;
+                            damageInfo.damage = (0.35f + itemCount * 0.35f)*report.damageDealt;
+                            damageInfo.damageType = report.damageInfo.damageType;
+                            damageInfo.crit = false;
+                            damageInfo.procChainMask = default(ProcChainMask);
+                            damageInfo.attacker = report.attacker;
+                            damageInfo.inflictor = report.damageInfo.inflictor;
+                            damageInfo.dotIndex = report.damageInfo.dotIndex;
 
                             if (length > candidateHurtBoxes.Count)
                             {
@@ -139,12 +139,12 @@ namespace Ludens
                             {
                                 if (!!hurt.healthComponent.body)
                                 {
-                                    if (counter3 < length)
+                                    if (hitCount < length)
                                     {
                                         
-                                        counter3++;
-                                        DamageNumberManager.instance.SpawnDamageNumber(damageInfo3.damage, hurt.healthComponent.body.corePosition, false, report.attackerBody.teamComponent.teamIndex, DamageColorIndex.Poison);
-                                        hurt.healthComponent.TakeDamage(damageInfo3);
+                                        hitCount++;
+                                        DamageNumberManager.instance.SpawnDamageNumber(damageInfo.damage, hurt.healthComponent.body.corePosition, false, report.attackerBody.teamComponent.teamIndex, DamageColorIndex.Poison);
+                                        hurt.healthComponent.TakeDamage(damageInfo);
                                     }
                                 }
 

@@ -96,8 +96,8 @@ namespace ExamplePlugin
             CharacterBody body = report.attackerBody;
             if (!!body.inventory)
             {
-                int counter2 = body.inventory.GetItemCount(myItemDef.itemIndex);
-                if (counter2 > 0)
+                int itemCount = body.inventory.GetItemCount(myItemDef.itemIndex);
+                if (itemCount > 0)
                 {
                     if(started == 0)
                     {
@@ -111,13 +111,13 @@ namespace ExamplePlugin
                         body.ClearTimedBuffs(myItemBuff);
                         for (int i = 0; i < buffer; i++)
                         {
-                            body.AddTimedBuff(myItemBuff, 18f-Mathf.Clamp(((float)counter2 - 1f) / 1.33f, 0, 6), 15+10*counter2);
+                            body.AddTimedBuff(myItemBuff, 18f-Mathf.Clamp(((float)itemCount - 1f) / 1.33f, 0, 6), 15+10*itemCount);
                         }
-                        countend = 18f - Mathf.Clamp(((float)counter2 - 1f) / 1.33f, 0, 6);
+                        countend = 18f - Mathf.Clamp(((float)itemCount - 1f) / 1.33f, 0, 6);
                     }
                     else
                     {
-                        for (int i = 0; i < Mathf.Pow(2f + ((float)counter2 - 1f) * 1.25f, 0.75f + body.GetBuffCount(myItemBuff) / 20 + report.attackerMaster.luck); i++)
+                        for (int i = 0; i < Mathf.Pow(2f + ((float)itemCount - 1f) * 1.25f, 0.75f + body.GetBuffCount(myItemBuff) / 20 + report.attackerMaster.luck); i++)
                         {
                             body.AddBuff(RoR2Content.Buffs.PermanentCurse);
                         }

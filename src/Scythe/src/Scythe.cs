@@ -26,8 +26,8 @@ namespace Scythe
         public const string PluginName = "Sythe";
         public const string PluginVersion = "1.0.0";
         public static ItemDef myItemDef;
-        public static BuffDef myItemBuff3;
-        public static BuffDef myItemBuff4;
+        public static BuffDef myItemBuff;
+        public static BuffDef empoweredBuff;
          
         public void Awake()
         {
@@ -35,21 +35,21 @@ namespace Scythe
 
 
             myItemDef = ScriptableObject.CreateInstance<ItemDef>();
-            myItemBuff3 = ScriptableObject.CreateInstance<BuffDef>();
-            myItemBuff4 = ScriptableObject.CreateInstance<BuffDef>();
+            myItemBuff = ScriptableObject.CreateInstance<BuffDef>();
+            empoweredBuff = ScriptableObject.CreateInstance<BuffDef>();
             myItemDef.name = "EXAMPLE_Scythe_NAME";
             myItemDef.nameToken = "EXAMPLE_Scythe_NAME";
             myItemDef.pickupToken = "EXAMPLE_Scythe_PICKUP";
             myItemDef.descriptionToken = "EXAMPLE_Scythe_DESC";
             myItemDef.loreToken = "EXAMPLE_Scythe_LORE";
-            myItemBuff3.buffColor = Color.gray;
-            myItemBuff3.canStack = false;
-            myItemBuff3.isDebuff = true;
-            myItemBuff3.name = "ScytheBuff";
-            myItemBuff4.buffColor = Color.green;
-            myItemBuff4.canStack = false;
-            myItemBuff4.isDebuff = false;
-            myItemBuff4.name = "EmpoweredNextAttack";
+            myItemBuff.buffColor = Color.gray;
+            myItemBuff.canStack = false;
+            myItemBuff.isDebuff = true;
+            myItemBuff.name = "ScytheBuff";
+            empoweredBuff.buffColor = Color.green;
+            empoweredBuff.canStack = false;
+            empoweredBuff.isDebuff = false;
+            empoweredBuff.name = "EmpoweredNextAttack";
             myItemDef.tier = ItemTier.Tier1;
             myItemDef.pickupIconSprite = Resources.Load<Sprite>("Textures/MiscIcons/texMysteryIcon");
             myItemDef.pickupModelPrefab = Resources.Load<GameObject>("Prefabs/PickupModels/PickupMystery");
@@ -63,8 +63,8 @@ namespace Scythe
             ItemDisplayRuleDict rules = new ItemDisplayRuleDict(null);
 
             ItemAPI.Add(new CustomItem(myItemDef, rules));
-            BuffAPI.Add(new CustomBuff(myItemBuff3));
-            BuffAPI.Add(new CustomBuff(myItemBuff4));
+            BuffAPI.Add(new CustomBuff(myItemBuff));
+            BuffAPI.Add(new CustomBuff(empoweredBuff));
 
 
 
@@ -103,10 +103,10 @@ namespace Scythe
                 {
                     if (report.damageInfo.procCoefficient > 0)
                     {
-                        if (report.attackerBody.GetBuffCount(myItemBuff3) <= 0 & report.attackerBody.GetBuffCount(myItemBuff4) > 0)
+                        if (report.attackerBody.GetBuffCount(myItemBuff) <= 0 & report.attackerBody.GetBuffCount(empoweredBuff) > 0)
                         {
                             float bonus = 0.5f + 0.25f * (report.attackerBody.inventory.GetItemCount(myItemDef) - 1);
-                            if (report.attackerBody.GetBuffCount(myItemBuff4) > 0)
+                            if (report.attackerBody.GetBuffCount(empoweredBuff) > 0)
                             { 
                                 DamageInfo attackdata = new DamageInfo();
                                 attackdata.procCoefficient = 0;
@@ -120,8 +120,8 @@ namespace Scythe
                                 attackdata.attacker = report.damageInfo.attacker;
                                 DamageNumberManager.instance.SpawnDamageNumber(attackdata.damage, report.victimBody.corePosition, false, report.attackerBody.teamComponent.teamIndex, DamageColorIndex.Bleed);
                                 report.victimBody.healthComponent.TakeDamage(attackdata);
-                                report.attackerBody.SetBuffCount(myItemBuff4.buffIndex, 0);
-                                report.attackerBody.AddTimedBuff(myItemBuff4, Time.deltaTime*2);
+                                report.attackerBody.SetBuffCount(empoweredBuff.buffIndex, 0);
+                                report.attackerBody.AddTimedBuff(empoweredBuff, Time.deltaTime*2);
                             }
                         }
                     }
@@ -161,25 +161,25 @@ namespace Scythe
             GlobalEventManager.onServerDamageDealt += DamageUpdate;
         }
 
-        private void DamageUpdate(DamageReport attacker)
+        private void DamageUpdate(DamageReport report)
         {
-            if (!attacker.attacker || !attacker.attackerBody)
+            if (!report.attacker || !report.attackerBody)
             {
                 return;
             }
-            if (!attacker.victim || !attacker.victimBody)
+            if (!report.victim || !report.victimBody)
             {
                 return;
             }
 
-            if (attacker.damageInfo.procCoefficient > 0f && attacker.attackerBody == body)
+            if (report.damageInfo.procCoefficient > 0f && report.attackerBody == body)
             {
-                if (attacker.attackerBody.inventory)
+                if (report.attackerBody.inventory)
                 {
-                    if (attacker.attackerBody.inventory.GetItemCount(Scythe.myItemDef) > 0)
+                    if (report.attackerBody.inventory.GetItemCount(Scythe.myItemDef) > 0)
                     {
                         timer = 0f;
-                        body.SetBuffCount(Scythe.myItemBuff3.buffIndex, 1);
+                        body.SetBuffCount(Scythe.myItemBuff.buffIndex, 1);
                     }
                 }
             }
@@ -195,21 +195,21 @@ namespace Scythe
 
         public void FixedUpdate()
         {
-            if (body.GetBuffCount(Scythe.myItemBuff3) > 0)
+            if (body.GetBuffCount(Scythe.myItemBuff) > 0)
             {
                 timer += Time.deltaTime;
                 if (timer >= 2f - Mathf.Clamp((body.attackSpeed-1)*.5f, 0f,1.5f))
                 {
                     timer = 0f;
-                    body.AddBuff(Scythe.myItemBuff4);
-                    body.SetBuffCount(Scythe.myItemBuff3.buffIndex, 0);
+                    body.AddBuff(Scythe.empoweredBuff);
+                    body.SetBuffCount(Scythe.myItemBuff.buffIndex, 0);
                 }                
             }
             else if(body.outOfDanger && body.outOfCombat)
             {
-                if (body.GetBuffCount(Scythe.myItemBuff4) > 0)
+                if (body.GetBuffCount(Scythe.empoweredBuff) > 0)
                 {
-                    body.SetBuffCount(Scythe.myItemBuff4.buffIndex, 0);
+                    body.SetBuffCount(Scythe.empoweredBuff.buffIndex, 0);
                 }
                 timer = 0f;
             }

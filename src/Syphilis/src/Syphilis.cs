@@ -171,10 +171,10 @@ namespace Syphilis
                         sphereSearch.GetHurtBoxes(hitColliders);
                         foreach (HurtBox enemy in hitColliders)
                         {
-                            float teamMulist = 1f;
+                            float teamMultiplier = 1f;
                             if(enemy.teamIndex == report.attackerBody.teamComponent.teamIndex)
                             {
-                                teamMulist = .5f;
+                                teamMultiplier = .5f;
                             }
                             DamageInfo attackdata = new DamageInfo();
                             attackdata.procCoefficient = 0.05f;
@@ -189,11 +189,11 @@ namespace Syphilis
                             }
                             if (count <= 0)
                             {
-                                attackdata.damage = report.attackerBody.damage * 2f * teamMulist * report.damageInfo.procCoefficient;
+                                attackdata.damage = report.attackerBody.damage * 2f * teamMultiplier * report.damageInfo.procCoefficient;
                             }
                             else
                             {
-                                attackdata.damage = report.attackerBody.damage * (0.5f + 1f * (0.5f + (count+1)*.5f)) * teamMulist * report.damageInfo.procCoefficient;
+                                attackdata.damage = report.attackerBody.damage * (0.5f + 1f * (0.5f + (count+1)*.5f)) * teamMultiplier * report.damageInfo.procCoefficient;
                             }
                             enemy.healthComponent.TakeDamage(attackdata);
                             for(int i = 0; i < 3; i++)
