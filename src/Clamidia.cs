@@ -78,7 +78,7 @@ namespace Clamidia
         {
             if (!report.attacker || !report.attackerBody) { return; }
             if (!report.victim || !report.victimBody) { return; }
-            CharacterBody character = (CharacterBody)report.attackerBody;
+            CharacterBody character = report.attackerBody;
             if (character.inventory)
             {
                 int itemCount = character.inventory.GetItemCount(myItemDef3.itemIndex);
@@ -88,7 +88,7 @@ namespace Clamidia
                     {
                         started3 = 1;
                     }
-                    if ((int)report.dotType <= 0)
+                    if (report.dotType <= 0)
                     {
                         if (report.damageInfo.procCoefficient > 0)
                         {

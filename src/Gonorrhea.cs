@@ -98,7 +98,7 @@ namespace Gonorrhea
         {
             if (!report.attacker || !report.attackerBody) { return; }
             if (!report.victim|| !report.victimBody) { return; }
-            CharacterBody character = (CharacterBody)report.victimBody;
+            CharacterBody character = report.victimBody;
             if (character.inventory)
             {
                 int itemCount = character.inventory.GetItemCount(myItemDef3.itemIndex);

@@ -88,7 +88,7 @@ namespace Planula
 
                 if (report.victimBody.inventory.GetItemCount(myItemDef) > 0)
                 {
-                    var healing = Mathf.Clamp(report.damageDealt / (report.victimBody.maxHealth + report.victimBody.maxShield) * 120 * report.victimBody.inventory.GetItemCount(myItemDef), (float)(12 * report.victimBody.inventory.GetItemCount(myItemDef)), (float)(90 * report.victimBody.inventory.GetItemCount(myItemDef)));
+                    var healing = Mathf.Clamp(report.damageDealt / (report.victimBody.maxHealth + report.victimBody.maxShield) * 120 * report.victimBody.inventory.GetItemCount(myItemDef), 12 * report.victimBody.inventory.GetItemCount(myItemDef), 90 * report.victimBody.inventory.GetItemCount(myItemDef));
                     report.victimBody.healthComponent.Heal(healing, default(ProcChainMask), true);
                 }
             }

@@ -745,7 +745,7 @@ namespace ChampionsRingCore
                 cellVentsCompleted = 0;
                 Chat.AddMessage("Entering Bazaar visit number " + bazaarVisitNumber.ToString());
                 Console.instance.SubmitCmd(PlayerCharacterMasterController.instances[0].networkUser, "run_set_stages_cleared " + ((bazaarVisitNumber * 2) - 1).ToString());
-                Run.instance.SetRunStopwatch((float)((bazaarVisitNumber - 1) * 900 + 300));
+                Run.instance.SetRunStopwatch((bazaarVisitNumber - 1) * 900 + 300);
                 orig(self);
             };
 

@@ -206,7 +206,7 @@ namespace Uno
 
                 int itemCount = victimBody.inventory.GetItemCount(myItemDef3);
 
-                if (itemCount > 0 && report.damageInfo.damageType != DamageType.BypassArmor && (int)report.damageInfo.damageType != 1 << 21)
+                if (itemCount > 0 && report.damageInfo.damageType != DamageType.BypassArmor && report.damageInfo.damageType != DamageType.PercentIgniteOnHit)
                 {
 
                     

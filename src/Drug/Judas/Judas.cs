@@ -96,7 +96,7 @@ namespace Judas
                 if (report.attackerBody.inventory.GetItemCount(myItemDef) > 0)
                 {
 
-                    if ((int)report.damageInfo.damageType != 1 << 26)
+                    if (report.damageInfo.damageType != DamageType.DoT)
                     {
                         if (report.combinedHealthBeforeDamage / (report.victimBody.maxShield + report.victimBody.maxHealth) <= 0.30)
                         {

@@ -62,7 +62,7 @@ namespace Ludens
 
         private void AdjustStats(CharacterBody self)
         {
-            if(!!self.inventory)
+            if(self.inventory)
             {
                 if(self.inventory.GetItemCount(myItemDef3) > 0)
                 {
@@ -78,7 +78,7 @@ namespace Ludens
             if (!report.victim || !report.victimBody)
                 return;
             CharacterBody body = report.attackerBody;
-            if (!!body.inventory && body.inventory.GetItemCount(myItemDef3) > 0)
+            if (body.inventory && body.inventory.GetItemCount(myItemDef3) > 0)
             {
 
                 int itemCount = body.inventory.GetItemCount(myItemDef3);
@@ -137,7 +137,7 @@ namespace Ludens
                             }
                             foreach (var hurt in candidateHurtBoxes)
                             {
-                                if (!!hurt.healthComponent.body)
+                                if (hurt.healthComponent.body)
                                 {
                                     if (hitCount < length)
                                     {

@@ -58,16 +58,15 @@ namespace MyersBoot
             Log.LogInfo(nameof(Awake) + " done.");
         }
 
-        private void AdjustStats(CharacterBody self)
+        private void AdjustStats(CharacterBody body)
         {
-            CharacterBody body = self;
-            if (!!body.inventory)
+            if (body.inventory)
             {
                 
                 if (body.inventory.GetItemCount(myItemDef) > 0 && !body.GetNotMoving() && !body._isSprinting)
                 {
                     int count = body.inventory.GetItemCount(myItemDef);
-                    body.moveSpeed += (body.baseMoveSpeed + body.levelMoveSpeed * (body.level - 1)) * .25f * (float)count;
+                    body.moveSpeed += (body.baseMoveSpeed + body.levelMoveSpeed * (body.level - 1)) * .25f * count;
                 }
 
                 

@@ -61,30 +61,29 @@ namespace ExamplePlugin
 
             Log.LogInfo(nameof(Awake) + " done.");
         }
-        private void AdjustStats(CharacterBody self)
+        private void AdjustStats(CharacterBody body)
         {
-            CharacterBody body = self;
-            if (!!body.inventory)
+            if (body.inventory)
             {
                 if (body.GetBuffCount(myItemBuff) > 0 && body.inventory.GetItemCount(myItemDef) > 0)
                 {
-                    int counter = body.GetBuffCount(myItemBuff);
-                    int count = body.inventory.GetItemCount(myItemDef);
-                    body.damage += body.damage * (float)((float)counter * 0.04*(0.5+(float)count*0.5));
-                    body.crit += (float)((float)counter * 0.8 * (0.5 + (float)count * 0.5));
-                    body.regen += body.regen * (float)((float)counter * 0.04 * (0.5 + (float)count * 0.5));
-                    body.armor += body.armor * (float)((float)counter * 0.04 * (0.5 + (float)count * 0.5));
+                    int buffCount = body.GetBuffCount(myItemBuff);
+                    int itemCount = body.inventory.GetItemCount(myItemDef);
+                    body.damage += body.damage * (float)(buffCount * 0.04*(0.5+itemCount*0.5));
+                    body.crit += (float)(buffCount * 0.8 * (0.5 + itemCount * 0.5));
+                    body.regen += body.regen * (float)(buffCount * 0.04 * (0.5 + itemCount * 0.5));
+                    body.armor += body.armor * (float)(buffCount * 0.04 * (0.5 + itemCount * 0.5));
                     if (body.maxShield > 0)
                     {
                         if (body.healthComponent.shield == body.maxShield)
                         {
-                            body.healthComponent.shield += body.maxShield * (float)((float)counter * 0.04 * (0.5 + (float)count * 0.5));
+                            body.healthComponent.shield += body.maxShield * (float)(buffCount * 0.04 * (0.5 + itemCount * 0.5));
                         }
-                        body.maxShield += body.maxShield * (float)((float)counter * 0.04 * (0.5 + (float)count * 0.5));
+                        body.maxShield += body.maxShield * (float)(buffCount * 0.04 * (0.5 + itemCount * 0.5));
                     }
-                    body.maxHealth += body.maxHealth * (float)((float)counter * 0.04 * (0.5 + (float)count * 0.5));
-                    body.moveSpeed += body.moveSpeed * (float)((float)counter * 0.01 * (0.5 + (float)count * 0.5));
-                    body.attackSpeed += body.attackSpeed * (float)((float)counter * 0.04 * (0.5 + (float)count * 0.5));
+                    body.maxHealth += body.maxHealth * (float)(buffCount * 0.04 * (0.5 + itemCount * 0.5));
+                    body.moveSpeed += body.moveSpeed * (float)(buffCount * 0.01 * (0.5 + itemCount * 0.5));
+                    body.attackSpeed += body.attackSpeed * (float)(buffCount * 0.04 * (0.5 + itemCount * 0.5));
                         
                 }
             }
@@ -94,7 +93,7 @@ namespace ExamplePlugin
             if (!report.attacker || !report.attackerBody)
                 return;
             CharacterBody body = report.attackerBody;
-            if (!!body.inventory)
+            if (body.inventory)
             {
                 int itemCount = body.inventory.GetItemCount(myItemDef.itemIndex);
                 if (itemCount > 0)
@@ -111,13 +110,13 @@ namespace ExamplePlugin
                         body.ClearTimedBuffs(myItemBuff);
                         for (int i = 0; i < buffer; i++)
                         {
-                            body.AddTimedBuff(myItemBuff, 18f-Mathf.Clamp(((float)itemCount - 1f) / 1.33f, 0, 6), 15+10*itemCount);
+                            body.AddTimedBuff(myItemBuff, 18f-Mathf.Clamp((itemCount - 1f) / 1.33f, 0, 6), 15+10*itemCount);
                         }
-                        countend = 18f - Mathf.Clamp(((float)itemCount - 1f) / 1.33f, 0, 6);
+                        countend = 18f - Mathf.Clamp((itemCount - 1f) / 1.33f, 0, 6);
                     }
                     else
                     {
-                        for (int i = 0; i < Mathf.Pow(2f + ((float)itemCount - 1f) * 1.25f, 0.75f + body.GetBuffCount(myItemBuff) / 20 + report.attackerMaster.luck); i++)
+                        for (int i = 0; i < Mathf.Pow(2f + (itemCount - 1f) * 1.25f, 0.75f + body.GetBuffCount(myItemBuff) / 20 + report.attackerMaster.luck); i++)
                         {
                             body.AddBuff(RoR2Content.Buffs.PermanentCurse);
                         }

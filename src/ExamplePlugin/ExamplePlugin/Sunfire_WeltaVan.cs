@@ -65,15 +65,14 @@ namespace Sunfire
 
         }
 
-        private void AdjustStats(CharacterBody self)
+        private void AdjustStats(CharacterBody body)
         {
-            CharacterBody body3 = self;
-            if (!!body3.inventory)
+            if (body.inventory)
             {
 
-                if (body3.inventory.GetItemCount(myItemDef3) > 0)
+                if (body.inventory.GetItemCount(myItemDef3) > 0)
                 {
-                    body3.armor += 5f;
+                    body.armor += 5f;
                 }
             }
 

@@ -95,8 +95,6 @@ namespace ThornMail
                         attackdata.damageType = DamageType.DoT;
                         attackdata.attacker = report.damageInfo.attacker;
                         attackdata.procCoefficient = 0f;
-                        ProcChainMask mask = attackdata.procChainMask;
-                        attackdata.procChainMask = mask;
                         DamageNumberManager.instance.SpawnDamageNumber(attackdata.damage , report.attackerBody.corePosition, false, report.victimBody.teamComponent.teamIndex, DamageColorIndex.Bleed);
                         report.attackerBody.healthComponent.TakeDamage(attackdata);
                     }

@@ -81,8 +81,6 @@ namespace UnfocusedCrystal
                             attackdata.damageType = DamageType.DoT;
                             attackdata.attacker = report.damageInfo.attacker;
                             attackdata.procCoefficient = 0f;
-                            ProcChainMask mask = attackdata.procChainMask;
-                            attackdata.procChainMask = mask;
                             DamageNumberManager.instance.SpawnDamageNumber(attackdata.damage , report.victimBody.corePosition, false, report.attackerBody.teamComponent.teamIndex, DamageColorIndex.Bleed);
                             report.victimBody.healthComponent.TakeDamage(attackdata);
                         }
