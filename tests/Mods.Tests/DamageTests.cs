@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Mods.Tests
 {
-    // Items on damage and death (D1 to D16): each driven by hits and kills made here, through the plugins as loaded.
+    // Items on damage and death: each driven by hits and kills made here, through the plugins as loaded.
     public class DamageTests
     {
         static CharacterBody Holder(string item, int count) => Holder(0, item, count);
