@@ -23,48 +23,48 @@ namespace ChampionsRingCore
     public class ChampionsRingCore : BaseUnityPlugin
     {
         //Base
-        public int gestureCount = gestureCount1.Value;
-        public int bannerTime = bannerTime1.Value;
-        public BuffIndex scannerBuffType = scannerBuffType1.Value;
-        public string scannerBuffTeam = scannerBuffTeam1.Value;
-        public string newtGift1 = newtGift11.Value;
-        public string newtGift2 = newtGift21.Value;
-        public string newtGift3 = newtGift31.Value;
-        public int seedHealthDecay = seedHealthDecay1.Value;
-        public int seedFocusCrystal = seedFocusCrystal1.Value;
-        public int seedMonsterTooth = seedMonsterTooth1.Value;
-        public int bazaarVisitTotal = bazaarVisitTotal1.Value;
-        public int barrelCount = barrelCount1.Value;
-        public bool scrapAny = scrapAny1.Value;
-        public bool scrapReds = scrapReds1.Value;
-        public bool scrapLunars = scrapLunars1.Value;
-        public bool scrapPSG = scrapPSG1.Value;
-        public int bonusEquipment = bonusEquipment1.Value;
-        public int removeTonic = removeTonic1.Value;
-        public bool scrapper = scrapper1.Value;
-        public bool yellowPrinters = yellowPrinters1.Value;
-        public CostTypeIndex yellowCost = yellowCost1.Value;
-        public int yellowCostNum = yellowCostNum1.Value;
-        public CostTypeIndex blueCost = blueCost1.Value;
-        public int blueCostNum = blueCostNum1.Value;
-        public bool focusPrinters = focusPrinters1.Value;
-        public bool spawnPrinters = spawnPrinters1.Value;
-        public bool spawnEquipment = spawnEquipment1.Value;
-        public bool useRadarWard = useRadarWard1.Value;
-        public bool useHalcyon = useHalcyon1.Value;
-        public int purityCap = purityCap1.Value;
-        public int stridesCap = stridesCap1.Value;
-        public int gougeCap = gougeCap1.Value;
-        public bool useShareSuite = useShareSuite1.Value;
-        public int whiteDrops = whiteDrops1.Value;
-        public int greenDrops = greenDrops1.Value;
-        public int redDrops = redDrops1.Value;
-        public int keysToDrops = keysToDrops1.Value;
-        public int aprToDrops = aprToDrops1.Value;
-        public int tomeChests = tomeChests1.Value;
-        public bool useFuelArray = useFuelArray1.Value;
-        public bool useBoss = useBoss1.Value;
-        public bool useEvents = useEvents1.Value;
+        public int gestureCount = gestureCountConfig.Value;
+        public int bannerTime = bannerTimeConfig.Value;
+        public BuffIndex scannerBuffType = scannerBuffTypeConfig.Value;
+        public string scannerBuffTeam = scannerBuffTeamConfig.Value;
+        public string newtGift1 = newtGift1Config.Value;
+        public string newtGift2 = newtGift2Config.Value;
+        public string newtGift3 = newtGift3Config.Value;
+        public int seedHealthDecay = seedHealthDecayConfig.Value;
+        public int seedFocusCrystal = seedFocusCrystalConfig.Value;
+        public int seedMonsterTooth = seedMonsterToothConfig.Value;
+        public int bazaarVisitTotal = bazaarVisitTotalConfig.Value;
+        public int barrelCount = barrelCountConfig.Value;
+        public bool scrapAny = scrapAnyConfig.Value;
+        public bool scrapReds = scrapRedsConfig.Value;
+        public bool scrapLunars = scrapLunarsConfig.Value;
+        public bool scrapPSG = scrapPSGConfig.Value;
+        public int bonusEquipment = bonusEquipmentConfig.Value;
+        public int removeTonic = removeTonicConfig.Value;
+        public bool scrapper = scrapperConfig.Value;
+        public bool yellowPrinters = yellowPrintersConfig.Value;
+        public CostTypeIndex yellowCost = yellowCostConfig.Value;
+        public int yellowCostNum = yellowCostNumConfig.Value;
+        public CostTypeIndex blueCost = blueCostConfig.Value;
+        public int blueCostNum = blueCostNumConfig.Value;
+        public bool focusPrinters = focusPrintersConfig.Value;
+        public bool spawnPrinters = spawnPrintersConfig.Value;
+        public bool spawnEquipment = spawnEquipmentConfig.Value;
+        public bool useRadarWard = useRadarWardConfig.Value;
+        public bool useHalcyon = useHalcyonConfig.Value;
+        public int purityCap = purityCapConfig.Value;
+        public int stridesCap = stridesCapConfig.Value;
+        public int gougeCap = gougeCapConfig.Value;
+        public bool useShareSuite = useShareSuiteConfig.Value;
+        public int whiteDrops = whiteDropsConfig.Value;
+        public int greenDrops = greenDropsConfig.Value;
+        public int redDrops = redDropsConfig.Value;
+        public int keysToDrops = keysToDropsConfig.Value;
+        public int aprToDrops = aprToDropsConfig.Value;
+        public int tomeChests = tomeChestsConfig.Value;
+        public bool useFuelArray = useFuelArrayConfig.Value;
+        public bool useBoss = useBossConfig.Value;
+        public bool useEvents = useEventsConfig.Value;
         public int[] seedCount = new int[16];
         public int[] tomeCount = new int[16];
         public int cellVentsCompleted = 0;
@@ -112,68 +112,68 @@ namespace ChampionsRingCore
         //Config Settings
 
         //Use Fuel Array
-        public static ConfigEntry<bool> useFuelArray1 = CustomConfigFile.Bind("Champions Ring Config", "Enable Fuel Array", true, "Enable fuel array");
+        public static ConfigEntry<bool> useFuelArrayConfig = CustomConfigFile.Bind("Champions Ring Config", "Enable Fuel Array", true, "Enable fuel array");
 
         //Config Rewards
-        public static ConfigEntry<int> barrelCount1 = CustomConfigFile.Bind("Champions Ring Config.Rewards", "Cell Barrel Count", 3, "How many barrels to spawn in the cell vent");
+        public static ConfigEntry<int> barrelCountConfig = CustomConfigFile.Bind("Champions Ring Config.Rewards", "Cell Barrel Count", 3, "How many barrels to spawn in the cell vent");
 
         //Config Events
-        public static ConfigEntry<bool> useEvents1 = CustomConfigFile.Bind("Champions Ring Config.Events", "Enable Events", true, "Enable Random Events");
-        public static ConfigEntry<bool> useBoss1 = CustomConfigFile.Bind("Champions Ring Config.Events", "Enable Scav Boss", true, "Enable Lunar Scav Bosses on cell vent 9");
+        public static ConfigEntry<bool> useEventsConfig = CustomConfigFile.Bind("Champions Ring Config.Events", "Enable Events", true, "Enable Random Events");
+        public static ConfigEntry<bool> useBossConfig = CustomConfigFile.Bind("Champions Ring Config.Events", "Enable Scav Boss", true, "Enable Lunar Scav Bosses on cell vent 9");
 
         //Config ShareSuite
-        public static ConfigEntry<bool> useShareSuite1 = CustomConfigFile.Bind("Champions Ring Config.Rewards", "Enable", true, "Enable Share Suite integration");
-        public static ConfigEntry<int> whiteDrops1 = CustomConfigFile.Bind("Champions Ring Config.Rewards", "White Drop Base", 3, "How many whites drop on cell vent completion");
-        public static ConfigEntry<int> greenDrops1 = CustomConfigFile.Bind("Champions Ring Config.Rewards", "Green Drop Base", 3, "How many greens drop on cell vent completion");
-        public static ConfigEntry<int> redDrops1 = CustomConfigFile.Bind("Champions Ring Config.Rewards", "Red Drop Base", 1, "How many reds drop on cell vent completion");
-        public static ConfigEntry<int> keysToDrops1 = CustomConfigFile.Bind("Champions Ring Config.Rewards", "Keys to drops", 5, "How many keys are needed for an additional whites drop");
-        public static ConfigEntry<int> aprToDrops1 = CustomConfigFile.Bind("Champions Ring Config.Rewards", "APR to drops", 2, "How many APR are needed for an additional green drop");
-        public static ConfigEntry<int> tomeChests1 = CustomConfigFile.Bind("Champions Ring Config.Rewards", "Tome Chests", 12, "How many chests to spawn for Ghor's Tome");
+        public static ConfigEntry<bool> useShareSuiteConfig = CustomConfigFile.Bind("Champions Ring Config.Rewards", "Enable", true, "Enable Share Suite integration");
+        public static ConfigEntry<int> whiteDropsConfig = CustomConfigFile.Bind("Champions Ring Config.Rewards", "White Drop Base", 3, "How many whites drop on cell vent completion");
+        public static ConfigEntry<int> greenDropsConfig = CustomConfigFile.Bind("Champions Ring Config.Rewards", "Green Drop Base", 3, "How many greens drop on cell vent completion");
+        public static ConfigEntry<int> redDropsConfig = CustomConfigFile.Bind("Champions Ring Config.Rewards", "Red Drop Base", 1, "How many reds drop on cell vent completion");
+        public static ConfigEntry<int> keysToDropsConfig = CustomConfigFile.Bind("Champions Ring Config.Rewards", "Keys to drops", 5, "How many keys are needed for an additional whites drop");
+        public static ConfigEntry<int> aprToDropsConfig = CustomConfigFile.Bind("Champions Ring Config.Rewards", "APR to drops", 2, "How many APR are needed for an additional green drop");
+        public static ConfigEntry<int> tomeChestsConfig = CustomConfigFile.Bind("Champions Ring Config.Rewards", "Tome Chests", 12, "How many chests to spawn for Ghor's Tome");
 
-        //Use Finiszer
-        public static ConfigEntry<int> gestureCount1 = CustomConfigFile.Bind("Champions Ring Config", "Gesture Number", 15, "How many gestures to give players with recycler");
+        //Use Finisher
+        public static ConfigEntry<int> gestureCountConfig = CustomConfigFile.Bind("Champions Ring Config", "Gesture Number", 15, "How many gestures to give players with recycler");
 
         //Config Bazaar
-        public static ConfigEntry<int> purityCap1 = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Purity Cap", 1, "How many Purity the player is allowed to have");
-        public static ConfigEntry<int> stridesCap1 = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Strides Cap", 1, "How many Strides of Heresy the player is allowed to have");
-        public static ConfigEntry<int> gougeCap1 = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Gouge Cap", 1, "How many Defiant Gouges the player is allowed to have");
+        public static ConfigEntry<int> purityCapConfig = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Purity Cap", 1, "How many Purity the player is allowed to have");
+        public static ConfigEntry<int> stridesCapConfig = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Strides Cap", 1, "How many Strides of Heresy the player is allowed to have");
+        public static ConfigEntry<int> gougeCapConfig = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Gouge Cap", 1, "How many Defiant Gouges the player is allowed to have");
 
         //Config Scanner
-        public static ConfigEntry<bool> useRadarWard1 = CustomConfigFile.Bind("Champions Ring Config.RadarWard", "Enable", true, "Enable spawning buff zones with radar");
-        public static ConfigEntry<int> bannerTime1 = CustomConfigFile.Bind("Champions Ring Config.RadarWard", "Banner Buff Time", 50, "How long safe zones last");
-        public static ConfigEntry<BuffIndex> scannerBuffType1 = CustomConfigFile.Bind("Champions Ring Config.RadarWard", "Banner Buff Type", (BuffIndex)47, "If you want to change the buff of safe zones");
-        public static ConfigEntry<string> scannerBuffTeam1 = CustomConfigFile.Bind("Champions Ring Config.RadarWard", "Banner Buff Team", "Player", "If you want to change the team of safe zones");
+        public static ConfigEntry<bool> useRadarWardConfig = CustomConfigFile.Bind("Champions Ring Config.RadarWard", "Enable", true, "Enable spawning buff zones with radar");
+        public static ConfigEntry<int> bannerTimeConfig = CustomConfigFile.Bind("Champions Ring Config.RadarWard", "Banner Buff Time", 50, "How long safe zones last");
+        public static ConfigEntry<BuffIndex> scannerBuffTypeConfig = CustomConfigFile.Bind("Champions Ring Config.RadarWard", "Banner Buff Type", (BuffIndex)47, "If you want to change the buff of safe zones");
+        public static ConfigEntry<string> scannerBuffTeamConfig = CustomConfigFile.Bind("Champions Ring Config.RadarWard", "Banner Buff Team", "Player", "If you want to change the team of safe zones");
 
         //Config Seed
-        public static ConfigEntry<bool> useHalcyon1 = CustomConfigFile.Bind("Champions Ring Config.Halcyon", "Enable", true, "Enable respawning in rage mode with Halcyon Seed");
-        public static ConfigEntry<int> seedHealthDecay1 = CustomConfigFile.Bind("Champions Ring Config.Halcyon", "Halcyon: Health Decay", 15, "How many health decay to recieve while in Rage Mode");
-        public static ConfigEntry<int> seedFocusCrystal1 = CustomConfigFile.Bind("Champions Ring Config.Halcyon", "Halcyon: Focus Crystal", 15, "How many focus crystal to recieve while in Rage Mode");
-        public static ConfigEntry<int> seedMonsterTooth1 = CustomConfigFile.Bind("Champions Ring Config.Halcyon", "Halcyon: Monster Tooth", 30, "How many monster tooth to recieve while in Rage Mode");
+        public static ConfigEntry<bool> useHalcyonConfig = CustomConfigFile.Bind("Champions Ring Config.Halcyon", "Enable", true, "Enable respawning in rage mode with Halcyon Seed");
+        public static ConfigEntry<int> seedHealthDecayConfig = CustomConfigFile.Bind("Champions Ring Config.Halcyon", "Halcyon: Health Decay", 15, "How many health decay to recieve while in Rage Mode");
+        public static ConfigEntry<int> seedFocusCrystalConfig = CustomConfigFile.Bind("Champions Ring Config.Halcyon", "Halcyon: Focus Crystal", 15, "How many focus crystal to recieve while in Rage Mode");
+        public static ConfigEntry<int> seedMonsterToothConfig = CustomConfigFile.Bind("Champions Ring Config.Halcyon", "Halcyon: Monster Tooth", 30, "How many monster tooth to recieve while in Rage Mode");
 
         //Config Transporter
-        public static ConfigEntry<int> bazaarVisitTotal1 = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Bazaar Visits", 4, "How many bazaars to visit before boss");
-        public static ConfigEntry<int> bonusEquipment1 = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Bonus Equipment", 2, "How many extra equipment barrels to spawn in the first bazaar");
-        public static ConfigEntry<int> removeTonic1 = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Remove Affliction", -1, "How many Tonic Afflictions to remove in the bazaar");
-        public static ConfigEntry<string> newtGift11 = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Newt Gift 1", "Infusion 5", "Item and amount recieved in bazaar, note that these are given through console command");
-        public static ConfigEntry<string> newtGift21 = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Newt Gift 2", "None 0", "Item and amount recieved in bazaar");
-        public static ConfigEntry<string> newtGift31 = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Newt Gift 3", "None 0", "Item and amount recieved in bazaar");
+        public static ConfigEntry<int> bazaarVisitTotalConfig = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Bazaar Visits", 4, "How many bazaars to visit before boss");
+        public static ConfigEntry<int> bonusEquipmentConfig = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Bonus Equipment", 2, "How many extra equipment barrels to spawn in the first bazaar");
+        public static ConfigEntry<int> removeTonicConfig = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Remove Affliction", -1, "How many Tonic Afflictions to remove in the bazaar");
+        public static ConfigEntry<string> newtGift1Config = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Newt Gift 1", "Infusion 5", "Item and amount recieved in bazaar, note that these are given through console command");
+        public static ConfigEntry<string> newtGift2Config = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Newt Gift 2", "None 0", "Item and amount recieved in bazaar");
+        public static ConfigEntry<string> newtGift3Config = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Newt Gift 3", "None 0", "Item and amount recieved in bazaar");
 
         //Config Scrapper
-        public static ConfigEntry<bool> scrapper1 = CustomConfigFile.Bind("Champions Ring Config.Scrapper", "Scrapper", true, "Spawn scrapper in bazaar");
-        public static ConfigEntry<bool> scrapAny1 = CustomConfigFile.Bind("Champions Ring Config.Scrapper", "Scrap Any", false, "Fully enable scrapper");
-        public static ConfigEntry<bool> scrapReds1 = CustomConfigFile.Bind("Champions Ring Config.Scrapper", "Scrap Reds", true, "Allow scrapping reds");
-        public static ConfigEntry<bool> scrapLunars1 = CustomConfigFile.Bind("Champions Ring Config.Scrapper", "Scrap Blues", true, "Allow trashing lunars");
-        public static ConfigEntry<bool> scrapPSG1 = CustomConfigFile.Bind("Champions Ring Config.Scrapper", "Scrap PSG", false, "Allow scrapping Personal Shield Generators");
+        public static ConfigEntry<bool> scrapperConfig = CustomConfigFile.Bind("Champions Ring Config.Scrapper", "Scrapper", true, "Spawn scrapper in bazaar");
+        public static ConfigEntry<bool> scrapAnyConfig = CustomConfigFile.Bind("Champions Ring Config.Scrapper", "Scrap Any", false, "Fully enable scrapper");
+        public static ConfigEntry<bool> scrapRedsConfig = CustomConfigFile.Bind("Champions Ring Config.Scrapper", "Scrap Reds", true, "Allow scrapping reds");
+        public static ConfigEntry<bool> scrapLunarsConfig = CustomConfigFile.Bind("Champions Ring Config.Scrapper", "Scrap Blues", true, "Allow trashing lunars");
+        public static ConfigEntry<bool> scrapPSGConfig = CustomConfigFile.Bind("Champions Ring Config.Scrapper", "Scrap PSG", false, "Allow scrapping Personal Shield Generators");
 
         //Config Printers
-        public static ConfigEntry<bool> yellowPrinters1 = CustomConfigFile.Bind("Champions Ring Config.YellowPrinters", "Yellow Printers", true, "Spawn Yellow printers in bazaar");
-        public static ConfigEntry<CostTypeIndex> yellowCost1 = CustomConfigFile.Bind("Champions Ring Config.YellowPrinters", "Yellow Printers Cost Type", CostTypeIndex.GreenItem, "What type of item printers take");
-        public static ConfigEntry<int> yellowCostNum1 = CustomConfigFile.Bind("Champions Ring Config.YellowPrinters", "Yellow Printer Cost", 3, "How many of that item it takes");
-        public static ConfigEntry<CostTypeIndex> blueCost1 = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Champion Tier Cost Type", CostTypeIndex.RedItem, "What type of item Champion Tiers cost");
-        public static ConfigEntry<int> blueCostNum1 = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Champion Tier Cost", 3, "How many of that item it takes");
-        public static ConfigEntry<bool> spawnEquipment1 = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Spawn Equipment", true, "Automate spawning equipment barrels, and money");
-        public static ConfigEntry<bool> spawnPrinters1 = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Spawn Printers", true, "Automate spawning printers");
-        public static ConfigEntry<bool> focusPrinters1 = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Focus Bazaar", true, "Automate Focused Convergence");
+        public static ConfigEntry<bool> yellowPrintersConfig = CustomConfigFile.Bind("Champions Ring Config.YellowPrinters", "Yellow Printers", true, "Spawn Yellow printers in bazaar");
+        public static ConfigEntry<CostTypeIndex> yellowCostConfig = CustomConfigFile.Bind("Champions Ring Config.YellowPrinters", "Yellow Printers Cost Type", CostTypeIndex.GreenItem, "What type of item printers take");
+        public static ConfigEntry<int> yellowCostNumConfig = CustomConfigFile.Bind("Champions Ring Config.YellowPrinters", "Yellow Printer Cost", 3, "How many of that item it takes");
+        public static ConfigEntry<CostTypeIndex> blueCostConfig = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Champion Tier Cost Type", CostTypeIndex.RedItem, "What type of item Champion Tiers cost");
+        public static ConfigEntry<int> blueCostNumConfig = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Champion Tier Cost", 3, "How many of that item it takes");
+        public static ConfigEntry<bool> spawnEquipmentConfig = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Spawn Equipment", true, "Automate spawning equipment barrels, and money");
+        public static ConfigEntry<bool> spawnPrintersConfig = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Spawn Printers", true, "Automate spawning printers");
+        public static ConfigEntry<bool> focusPrintersConfig = CustomConfigFile.Bind("Champions Ring Config.Bazaar", "Focus Bazaar", true, "Automate Focused Convergence");
 
 
         public void Awake()
