@@ -17,7 +17,7 @@ namespace Clamidia
         public const string PluginAuthor = "WeltaVan";
         public const string PluginName = "Clamidia";
         public const string PluginVersion = "1.0.0";
-        private int started3 = 0;
+        private int started = 0;
         private static ItemDef myItemDef3;
         private BuffDef myItemBuff3;
 
@@ -84,9 +84,9 @@ namespace Clamidia
                 int itemCount = character.inventory.GetItemCount(myItemDef3.itemIndex);
                 if (itemCount > 0)
                 {
-                    if (started3 == 0)
+                    if (started == 0)
                     {
-                        started3 = 1;
+                        started = 1;
                     }
                     if (report.dotType <= 0)
                     {
@@ -127,9 +127,9 @@ namespace Clamidia
                 int itemCount = self.inventory.GetItemCount(myItemDef3.itemIndex);
                 if (itemCount > 0 && report.victimBody.GetBuffCount(RoR2Content.Buffs.Overheat) > 0)
                 {
-                    if (started3 == 0)
+                    if (started == 0)
                     {
-                        started3 = 1;
+                        started = 1;
                     }
                     List<HurtBox> list = new List<HurtBox>();
                     SphereSearch sphereSearch = new SphereSearch();

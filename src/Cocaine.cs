@@ -16,7 +16,7 @@ namespace Cocaine
         public const string PluginAuthor = "WeltaVan";
         public const string PluginName = "Cocaine";
         public const string PluginVersion = "1.0.0";
-        private int started12 = 0;
+        private int started = 0;
         private float countend = 15;
         private static ItemDef myItemDef;
         public static BuffDef myItemBuff;
@@ -125,7 +125,7 @@ namespace Cocaine
             {
                 if (self.GetUserName() == PlayerCharacterMasterController.instances[0].body.GetUserName())
                 {
-                    started12 = 0;
+                    started = 0;
                     countend = 0.5f;
                     if (self.inventory.GetItemCount(myItemDef) > 0 && self.GetBuffCount(myItemBuff) > 0)
                     {

@@ -109,7 +109,7 @@ namespace Kraken
                 }
             }
         }
-        private int started3 = 0;
+        private int started = 0;
 
 
 

@@ -72,7 +72,7 @@ namespace Syphilis
 
 
 
-        int started3 = 0;
+        int started = 0;
 
         private void AdjustStats(CharacterBody self)
         {
